@@ -1,0 +1,4 @@
+namespace FenvaTix.App.Student {
+	public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant {
+	}
+}

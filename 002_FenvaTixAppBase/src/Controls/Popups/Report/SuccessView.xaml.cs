@@ -1,0 +1,18 @@
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.Xaml;
+
+namespace FenvaTix.App.Base.Controls.Popups.Report
+{
+    [XamlFilePath("Controls/Popups/Report/SuccessView.xaml")]
+    public partial class SuccessView : ContentView
+    {
+        /// <summary>
+        /// Content is defined in SuccessView.xaml; this class only loads it.
+        /// </summary>
+        public SuccessView()
+        {
+            // Builds the icon and translated message; the label key must exist in translations.
+            InitializeComponent();
+        }
+    }
+}

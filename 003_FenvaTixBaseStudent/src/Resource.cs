@@ -1,0 +1,16 @@
+using Microsoft.Extensions.Localization;
+
+namespace FenvaTix.Base.Student
+{
+    public class AppResources
+    {
+        /// <summary>
+        /// Empty constructor.
+        /// </summary>
+        public AppResources()
+        {
+        }
+    }
+    public partial class Resource : _Microsoft.Android.Resource.Designer.Resource
+    { }
+}
