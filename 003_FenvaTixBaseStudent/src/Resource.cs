@@ -11,6 +11,8 @@ namespace FenvaTix.Base.Student
         {
         }
     }
+#if ANDROID
     public partial class Resource : _Microsoft.Android.Resource.Designer.Resource
     { }
+#endif
 }
