@@ -1,4 +1,6 @@
+#if ANDROID
 using Android.Content.Res;
+#endif
 using FenvaTix.App.Base.Controls.Popups;
 using FenvaTix.App.Base.Extensions;
 using FenvaTix.App.Base.Views.Dashboard;
@@ -26,6 +28,8 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using static FenvaTix.App.Base.Views.Dashboard.DashboardPage;
+using Tab = FenvaTix.App.Base.Views.Dashboard.DashboardPage.Tab;
+using Test = FenvaTix.Base.Student.Session.Test.Test;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Platform;
@@ -60,6 +64,7 @@ namespace FenvaTix.App.Base
 
         public DCApplication()
         {
+#if ANDROID
             // Removes the native Android underline, tint and padding from every Entry and Editor,
             // app-wide, once the app is constructed.
             Microsoft.Maui.Handlers.EntryHandler.Mapper.AppendToMapping("Entry", (handler, view) => {
@@ -72,6 +77,7 @@ namespace FenvaTix.App.Base
                 handler.PlatformView.SetBackgroundColor(Android.Graphics.Color.Transparent);
                 handler.PlatformView.SetPadding(0, 0, 0, 0);
             });
+#endif
 
             // Set inheritable managers and singletons
             DataCache.Instance = new Managers.DataCache();
@@ -170,7 +176,7 @@ namespace FenvaTix.App.Base
                 if (OneSignal.Notifications.PermissionNative() == OneSignalSDK.DotNet.Core.Notifications.NotificationPermission.Authorized)
                 {
                     SessionData.Instance.Data.PushNotificationsEnabled = true;
-                    DataCache.Instance.Store(DataCacheKey.Session, SessionData.Instance.Data).Wait();
+                    DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Instance.Data).Wait();
                 }
                 else
                 {

@@ -1,3 +1,4 @@
+#if ANDROID
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -40,3 +41,4 @@ namespace FenvaTix.App.Base
         }
     }
 }
+#endif

@@ -1,3 +1,4 @@
+#if ANDROID
 using _Microsoft.Android.Resource.Designer;
 
 namespace FenvaTix.App.Base
@@ -9,3 +10,4 @@ namespace FenvaTix.App.Base
     {
     }
 }
+#endif

@@ -16,7 +16,7 @@ namespace FenvaTix.App.Base
         public static IServiceProvider Current
         //use Maui's service provider
         #pragma warning disable CA1416
-        { get => MauiApplication.Current.Services; }
+        { get => IPlatformApplication.Current.Services; }
         #pragma warning restore CA1416
     }
 }

@@ -246,7 +246,7 @@ public partial class TestPieChartView : ContentView
                     }
                     else
                     {
-                        canvas.DrawArc(rect, startAngle, startAngle + angle, closedPath: false, antiClockwise: false);
+                        canvas.DrawArc(rect, startAngle, startAngle + angle, clockwise: true, closed: false);
                         
                         startAngle += angle;
                     }

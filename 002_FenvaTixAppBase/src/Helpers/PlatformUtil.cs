@@ -1,4 +1,6 @@
+#if ANDROID
 using Android.Content.PM;
+#endif
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 
@@ -8,6 +10,7 @@ namespace FenvaTix.App.Base.Helpers
     {
         public static void SetDefaultScreenOrientation()
         {
+#if ANDROID
             // Tablets follow the device sensor and may rotate; phones are locked to portrait.
             if (DeviceInfo.Idiom == DeviceIdiom.Tablet)
             {
@@ -17,6 +20,7 @@ namespace FenvaTix.App.Base.Helpers
             {
                 Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Portrait;
             }
+#endif
         }
     }
 }

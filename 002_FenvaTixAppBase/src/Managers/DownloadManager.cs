@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using FenvaTix.Base.Student.Models.ServiceAccess;
 using FenvaTix.Base.Student.Session;
 using FenvaTix.Base.Student.Session.Profile;
+using AvailableRegion = FenvaTix.Base.Student.Session.Profile.AvailableRegion;
 
 namespace FenvaTix.App.Base.Managers;
 
@@ -97,7 +98,7 @@ public class DownloadManager
     }
 
     /// <summary>
-    /// Android-only. Returns 0 when the query fails, so 0 means either no space or unknown.
+    /// Free space of the app data folder. Returns 0 when the query fails, so 0 means either no space or unknown.
     /// </summary>
     public long FreeDiskSpace
     {
@@ -106,9 +107,13 @@ public class DownloadManager
             long freeBytesAvailable = 0;
             try
             {
+#if ANDROID
                 var path = new Java.IO.File(FileSystem.AppDataDirectory);
                 var space = path.UsableSpace;
                 freeBytesAvailable = space;
+#else
+                freeBytesAvailable = new DriveInfo(FileSystem.AppDataDirectory).AvailableFreeSpace;
+#endif
 
             }
             catch (Exception e)
@@ -151,7 +156,7 @@ public class DownloadManager
                     availableRegion = AvailableRegions?.FirstOrDefault(x =>
                         x.Id == downloadItem.RegionId &&
                         (x.Type == AvailableRegion.AvailableRegionType.Region ||
-                         x.Type == AvailableRegion.AvailableRegionType.Drive));
+                         x.Type == AvailableRegion.AvailableRegionType.TechPackage));
                 }
 
                 break;

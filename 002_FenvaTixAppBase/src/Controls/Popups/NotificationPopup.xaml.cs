@@ -7,7 +7,6 @@ using Mopups.Services;
 
 namespace FenvaTix.App.Base.Controls.Popups;
 
-[XamlFilePath("Controls/Popups/NotificationPopup.xaml")]
 public partial class NotificationPopup : PopupPage
 {
 

@@ -1,23 +1,9 @@
-using Android.App;
-using Android.Content;
-using Android.Gms.Common;
-using Android.Webkit;
 using FenvaTix.App.Base.Extensions;
-using FenvaTix.App.Base.Resources.Service;
 using FenvaTix.Base.Common;
 using FenvaTix.Base.Resources.Singleton;
-using static Java.Util.Concurrent.Flow;
 using Plugin.InAppBilling;
-using static Microsoft.Maui.ApplicationModel.Permissions;
-using static Android.Icu.Text.CaseMap;
-using Android.OS;
-using Xamarin.Google.Android.Billingclient.Api;
-using Android.Icu.Util;
-using FenvaTix.App.Base.Constants;
 using Microsoft.Extensions.Logging;
 using FenvaTix.Base.Resources.Model;
-using Android.Nfc;
-using static Android.Accessibilityservice.AccessibilityService;
 
 namespace FenvaTix.App.Base.Resources.Service
 {

@@ -9,9 +9,9 @@ using FenvaTix.App.Base.Services;
 using FenvaTix.App.Base.Managers;
 using Microsoft.AppCenter.Analytics;
 using FenvaTix.Base.Student;
-using FenvaTix.Base.Student.Resources;
 using Microsoft.Maui.Dispatching;
 using System.Collections.Generic;
+using DataCache = FenvaTix.App.Base.Managers.DataCache;
 
 /// <summary>
 /// NOTE: this page is used for basic tasks and for lessons.
@@ -327,10 +327,10 @@ public partial class BasicTasksPage : ContentPage
                                     // This lambda runs on a pool thread, so the modal push must be
                                     // marshalled to the main thread; the award flag below is added
                                     // and stored without waiting for the push to finish.
-                                    Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread( async () => await Navigation.PushModalAsync( DCApplication.Instance.GetNavigationPage( DCApplication.Instance.GetAwardPage( FenvaTix.Base.Student.Util.AwardType.LicenseClass, licenseClass ) ) ) );
+                                    Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread( async () => await Navigation.PushModalAsync( DCApplication.Instance.GetNavigationPage( DCApplication.Instance.GetAwardPage( FenvaTix.Base.Student.Util.AwardType.BasicTasksPassed, licenseClass ) ) ) );
                                     
                                     FenvaTix.Base.Student.Session.SessionData.Instance.Data.BasicTasksLicenseClassPassedShown.Add( licenseClass.GetShortName() );
-                                    await DataCache.Instance.Store( FenvaTix.Base.Student.Util.DataCacheKey.SessionDataData, FenvaTix.Base.Student.Session.SessionData.Instance.Data );
+                                    await DataCache.Instance.Store( FenvaTix.Base.Student.Util.DataCacheKey.LocalData, FenvaTix.Base.Student.Session.SessionData.Instance.Data );
                                 }
                             }
                         }

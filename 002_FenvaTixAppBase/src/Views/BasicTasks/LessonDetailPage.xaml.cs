@@ -1,4 +1,4 @@
-using FenvaTix.App.Base.Controls.TabsView;
+using Tab = FenvaTix.App.Base.Controls.TabsView.Tab;
 using FenvaTix.App.Base.Managers;
 using FenvaTix.App.Base.Services;
 using FenvaTix.Base.Student.Managers;
@@ -12,9 +12,9 @@ using Mopups.Pages;
 using Mopups.Services;
 using BasicTask = FenvaTix.Base.Student.Session.BasicTasks.BasicTask;
 using ServiceBasicTask = FenvaTix.Base.Student.Models.ServiceAccess.BasicTask;
-using Test = FenvaTix.Base.Student.Session.Test.Test;
-
 namespace FenvaTix.App.Base.Views.BasicTasks;
+
+using Test = FenvaTix.Base.Student.Session.Test.Test;
 
 public partial class LessonDetailPage : ContentPage
 {

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using FenvaTix.App.Base.Controls.Popups;
 using FenvaTix.Base.Student.Managers;
 using FenvaTix.Base.Student.Models.ServiceAccess;
-using FenvaTix.Base.Student.Resources.Strings;
 using FenvaTix.Base.Student.Session;
 using FenvaTix.Base.Student.Session.BasicTasks;
 using FenvaTix.Base.Student.Util;
@@ -14,7 +13,6 @@ using Mopups.Services;
 
 namespace FenvaTix.App.Base.Views.BasicTasks;
 
-[XamlFilePath("Views/BasicTasks/LessonsPage.xaml")]
 public partial class LessonsPage
 {
     bool _Clicked = false;
@@ -55,7 +53,7 @@ public partial class LessonsPage
                         // Stores the choice in the cached session data so the warning stays hidden
                         // on later visits.
                         SessionData.Data.HideLessonsDataUsagePopup = true;
-                        DataCache.Instance.Store(DataCacheKey.SessionData, SessionData.Data);
+                        DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Data);
                     }
                 }
             ]

@@ -24,7 +24,7 @@ public class AwardsViewBase : ContentView
 
     awards.Add(new Award()
     {
-      Title = StringTableManager.Instance.GetText("DC3_Dashboard_Awards_FirstTest").GetFormattedStringFromText(),
+      Title = TextUtil.GetFormattedStringFromText(StringTableManager.Instance.GetText("DC3_Dashboard_Awards_FirstTest")),
       BaseImage = "award_firsttest",
       Achieved = SessionData.Tests?.Tests?.Any(x => x.GetIsPassed()) == true
     });
@@ -33,7 +33,7 @@ public class AwardsViewBase : ContentView
     // achieved; a null list leaves them unachieved.
     awards.Add(new Award()
     {
-      Title = String.Format(StringTableManager.Instance.GetText("DC3_Dashboard_Awards_Tests"), 1).GetFormattedStringFromText(),
+      Title = TextUtil.GetFormattedStringFromText(String.Format(StringTableManager.Instance.GetText("DC3_Dashboard_Awards_Tests"), 1)),
       BaseImage = "award_tests",
       Achieved = SessionData.Tests?.Tests?.All(x => x.GetIsPassed()) == true
     });
@@ -41,7 +41,7 @@ public class AwardsViewBase : ContentView
     // A count above one means every test was passed at least twice.
     awards.Add(new Award()
     {
-      Title = String.Format(StringTableManager.Instance.GetText("DC3_Dashboard_Awards_Tests"), 2).GetFormattedStringFromText(),
+      Title = TextUtil.GetFormattedStringFromText(String.Format(StringTableManager.Instance.GetText("DC3_Dashboard_Awards_Tests"), 2)),
       BaseImage = "award_tests2",
       Achieved = SessionData.Tests?.Tests?.All(x => x.GetPassedCount() > 1) == true
     });
@@ -59,7 +59,7 @@ public class AwardsViewBase : ContentView
         {
           Awards.Add(new Award()
           {
-            Title = String.Format(StringTableManager.Instance.GetText("DC3_Dashboard_Awards_BasicTask"), lc.LicenseClass).GetFormattedStringFromText(),
+            Title = TextUtil.GetFormattedStringFromText(String.Format(StringTableManager.Instance.GetText("DC3_Dashboard_Awards_BasicTask"), lc.LicenseClass)),
             BaseImage = "award_basictasks_" + lc.GetShortName(),
             Achieved = lc.Tasks?.All(x => x.GetIsPassed()) == true
           });

@@ -7,6 +7,7 @@ using FenvaTix.Base.Student.Session.Demo;
 using Mopups.Services;
 using System.Collections.Generic;
 using System.Linq;
+using DemoRegion = FenvaTix.Base.Student.Session.Demo.DemoRegion;
 
 namespace FenvaTix.App.Base.Views.Demo
 {

@@ -1,6 +1,4 @@
 using FenvaTix.App.Base.Controls.Popups;
-using FenvaTix.App.Base.ViewModels;
-using FenvaTix.Base.Student.Helpers;
 using FenvaTix.Base.Student.Managers;
 using FenvaTix.Base.Student.Models;
 using FenvaTix.Base.Student.Models.ServiceAccess;

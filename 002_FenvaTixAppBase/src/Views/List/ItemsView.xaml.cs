@@ -8,6 +8,8 @@ using FenvaTix.Base.Student.Util;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.Maui.Controls.Maps;
 using Microsoft.Maui.Maps;
+using Map = Microsoft.Maui.Controls.Maps.Map;
+using DataCache = FenvaTix.App.Base.Managers.DataCache;
 
 namespace FenvaTix.App.Base.Views.List;
 
@@ -141,14 +143,14 @@ public partial class ItemsView : ContentView
         {
             // In homework mode only open homework is listed; items already marked done are left
             // out.
-            var isHomeworkItem = item.Homework == Homework.Homework;
+            var isHomeworkItem = item.Homework == Homework.Open;
 
             // show only homework items for homework.
             if (!_isHomeworkMode || isHomeworkItem)
             {
                 string homeworkIcon = null;
-                if (item.Homework == Homework.Homework) homeworkIcon = "homework_open";
-                else if (item.Homework == Homework.HomeworkDone) homeworkIcon = "homework_done";
+                if (item.Homework == Homework.Open) homeworkIcon = "homework_open";
+                else if (item.Homework == Homework.Done) homeworkIcon = "homework_done";
 
                 // Items without a video URL show the "list" image instead of a thumbnail.
                 var thumbnailUrl = string.IsNullOrEmpty(item.Video?.VideoUrl)
@@ -213,7 +215,7 @@ public partial class ItemsView : ContentView
             // A non-playable item never plays; only limited demo users are shown the registration
             // page, and everyone else gets no response.
             var data = FenvaTix.Base.Student.Session.SessionData.Instance.StartupData;
-            if (data?.User?.DemoMode == DemoMode.LimitedAccess)
+            if (data?.User?.DemoMode == DemoMode.DemoAccount)
                 await Navigation.PushModalAsync(DCApplication.Instance.GetRegisterPage(true));
         }
     }
@@ -228,7 +230,7 @@ public partial class ItemsView : ContentView
 
     private async Task VideoSeen(Item item)
     {
-        if (item.Homework == Homework.Homework)
+        if (item.Homework == Homework.Open)
         {
             // The item is looked up again in the session lists so that the change is made on the
             // instance that gets cached, not on a copy.
@@ -236,7 +238,7 @@ public partial class ItemsView : ContentView
             if (groupItem != null)
             {
                 // 'lose' the homework icon in the local list.
-                groupItem.Homework = Homework.HomeworkDone;
+                groupItem.Homework = Homework.Done;
 
                 await DataCache.Instance.Store(DataCacheKey.Lists, SessionData.Lists);
 
@@ -295,8 +297,8 @@ public partial class ItemsView : ContentView
     {
         get
         {
-            if (MapSelectedItem?.Homework == Homework.Homework) return "homework_open";
-            if (MapSelectedItem?.Homework == Homework.HomeworkDone) return "homework_done";
+            if (MapSelectedItem?.Homework == Homework.Open) return "homework_open";
+            if (MapSelectedItem?.Homework == Homework.Done) return "homework_done";
 
             return null;
         }

@@ -1,4 +1,4 @@
-using FenvaTix.App.Base.Controls.TabsView;
+using Tab = FenvaTix.App.Base.Controls.TabsView.Tab;
 using FenvaTix.App.Base.Managers;
 using FenvaTix.Base.Student.Managers;
 using FenvaTix.Base.Student.Models.ServiceAccess;
@@ -97,7 +97,7 @@ namespace FenvaTix.App.Base.Views.List
                 {
                     // In homework mode the region that opens first is the first one holding a
                     // Homework1 item; if none has one, the first tab is selected instead.
-                    var currentRegion = SessionData.Instance.Lists?.Lists?.FirstOrDefault(x => x.Groups.Any(y => y.Items.Any(z => z.Homework == Homework.Homework1)));
+                    var currentRegion = SessionData.Instance.Lists?.Lists?.FirstOrDefault(x => x.Groups.Any(y => y.Items.Any(z => z.Homework == Homework.Open)));
                     if (currentRegion != null)
                     {
                         Regions.First(x => x.Id.ToString() == currentRegion.Id).Selected = true;
@@ -172,7 +172,7 @@ namespace FenvaTix.App.Base.Views.List
                     var show = false;
                     if (_IsHomeworkMode)
                     {
-                        show = group.Items.Any(x => x.Homework == Homework.Homework1);
+                        show = group.Items.Any(x => x.Homework == Homework.Open);
                     }
 
                     var thumbnailUrl = DownloadManager.Instance.GetMediaPath(group.Items.FirstOrDefault(x => !string.IsNullOrEmpty(x.Video?.ThumbnailUrl))?.Video.ThumbnailUrl);
@@ -208,7 +208,7 @@ namespace FenvaTix.App.Base.Views.List
             {
                 // The empty-state flag is checked across every group of the region, including the
                 // single-group case where no group list is built.
-                ShowHomeworkEmpty = !currentRegion.Groups.Any(x => x.Items.Any(y => y.Homework == Homework.Homework1));
+                ShowHomeworkEmpty = !currentRegion.Groups.Any(x => x.Items.Any(y => y.Homework == Homework.Open));
                 OnPropertyChanged(nameof(ShowHomeworkEmpty));
             }
         }

@@ -1,12 +1,16 @@
 using System.Threading.Tasks;
 using FenvaTix.App.Base.Controls;
+using FenvaTix.App.Base.Controls.Popups;
 using FenvaTix.App.Base.Extensions;
 using FenvaTix.App.Base.Helpers;
 using FenvaTix.App.Base.Managers;
 using FenvaTix.Base.Student.Managers;
+using FenvaTix.Base.Student.Models.ServiceAccess;
+using FenvaTix.Base.Student.Session;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
+using RequestHelper = FenvaTix.App.Base.Managers.RequestHelper;
 
 namespace FenvaTix.App.Base.Views.Login
 {
@@ -99,8 +103,6 @@ namespace FenvaTix.App.Base.Views.Login
             {
                 return new Command(() =>
                 {
-                    // OnSubmitClicked is not declared in this class and must be supplied by a
-                    // derived or partial part.
                     OnSubmitClicked.Execute(this);
                 }, () =>
                 {
@@ -145,6 +147,51 @@ namespace FenvaTix.App.Base.Views.Login
                 });
             }
         }        
+
+        /// <summary>
+        /// Logs in with the typed e-mail and password, creates the session, loads the startup data
+        /// and makes the main page root. A refused login or a failed request shows an error popup
+        /// and stays on this page.
+        /// </summary>
+        public Command OnSubmitClicked => new Command(async () =>
+        {
+            if (_ClickLock)
+                return;
+
+            _ClickLock = true;
+            IsLoading = true;
+
+            var errorMsg = string.Empty;
+            try
+            {
+                var response = await new RequestManager().Login(new LoginRequest { Email = Email, Password = Password });
+
+                if (response?.Status == "100")
+                {
+                    await SessionData.Instance.CreateNewSession(response.SessionId, Email, Password);
+                    await RequestHelper.Instance.LoadStartupData();
+
+                    Navigation.InsertPageBefore(DCApplication.Instance.GetMainPage(), Navigation.NavigationStack.First());
+                    await Navigation.PopToRootAsync(false);
+                }
+                else
+                {
+                    errorMsg = StringTableManager.Instance.GetText(AppConfigManager.Instance.LoginInvalidErrorKey);
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.Log("Login Exception: " + ex.Message);
+                errorMsg = StringTableManager.Instance.GetText("DC3_Login_Error");
+            }
+
+            IsLoading = false;
+            if (!string.IsNullOrEmpty(errorMsg))
+            {
+                await MopupService.Instance.PushAsync(new NotificationPopup(NotificationPopup.NotificationPopupType.Error, errorMsg));
+            }
+            _ClickLock = false;
+        });
 
         /// <summary>
         /// Navegación de regreso. Valída que no existan mensajes Mopup emergentes.

@@ -1,8 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using FenvaTix.App.Base.Helpers;
 using FenvaTix.App.Base.Views.Login;
-using FenvaTix.App.Base.Views.Register;
-using FenvaTix.App.Base.Views.Universal;
 using FenvaTix.Base.Student;
 using Mopups.Services;
 using static FenvaTix.App.Base.Views.Login.RegisterPageBase;

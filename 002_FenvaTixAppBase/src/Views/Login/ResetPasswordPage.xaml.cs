@@ -1,6 +1,5 @@
 using FenvaTix.App.Base.Extensions;
 using FenvaTix.App.Base.Resources;
-using FenvaTix.Base.Student.Services;
 
 namespace FenvaTix.App.Base.Views.Login;
 

@@ -1,4 +1,6 @@
+#if ANDROID
 using Android.Content.PM;
+#endif
 
 using CommunityToolkit.Maui.Views;
 
@@ -28,7 +30,9 @@ namespace FenvaTix.App.Base.Views.Player
 
             // Lets the sensor rotate the screen while the video plays; OnDisappearing restores the
             // default orientation.
+#if ANDROID
             Microsoft.Maui.ApplicationModel.Platform.CurrentActivity.RequestedOrientation = ScreenOrientation.Sensor;
+#endif
 
             var app = (DCApplication)Application.Current;
             // The handler is removed again in Page_Unloaded; without that the application keeps

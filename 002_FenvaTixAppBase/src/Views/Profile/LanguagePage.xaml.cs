@@ -178,7 +178,7 @@ namespace FenvaTix.App.Base.Views.Profile
                     // Clearing the flag and storing the session means the language prompt is not
                     // shown on the next start.
                     SessionData.Instance.Data.RequireLanguageSelection = null;
-                    await DataCache.Instance.Store(DataCacheKey.SessionData, SessionData.Instance.Data);
+                    await DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Instance.Data);
                     // start app
                     await StartApp();
                     _Clicked = false;

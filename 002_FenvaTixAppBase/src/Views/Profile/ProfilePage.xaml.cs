@@ -1,4 +1,3 @@
-using FenvaTix.App.Base.ViewModels.Profile;
 
 namespace FenvaTix.App.Base.Views.Profile;
 

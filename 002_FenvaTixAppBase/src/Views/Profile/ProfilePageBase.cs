@@ -24,6 +24,8 @@ using OneSignalSDK.DotNet.Core.Notifications;
 using Command = Microsoft.Maui.Controls.Command;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
+using DataCache = FenvaTix.App.Base.Managers.DataCache;
+using RequestHelper = FenvaTix.App.Base.Managers.RequestHelper;
 
 #pragma warning disable CS0169
 #pragma warning disable IDE0051
@@ -87,7 +89,7 @@ public class ProfilePageBase : ContentPage
     /// not demo.
     /// </summary>
     public bool HasRegister => SessionData.StartupData?.User?.DemoMode is not null
-                               && SessionData.StartupData?.User?.DemoMode == DemoMode.Demo;
+                               && SessionData.StartupData?.User?.DemoMode == DemoMode.DemoAccount;
 
     public Command OnRegionClicked => new(async() =>
     {
@@ -284,7 +286,7 @@ public class ProfilePageBase : ContentPage
             SessionData.Data.PushNotificationsEnabled = false;
             // This blocks until the cache write finishes, so the stored setting is updated before
             // construction completes.
-            DataCache.Instance.Store(DataCacheKey.SettingsData, SessionData.Data).Wait();
+            DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Data).Wait();
         }
     }
     
@@ -330,7 +332,7 @@ public class ProfilePageBase : ContentPage
             OnPropertyChanged(nameof(PushNotificationsEnabled));
             // The setting is persisted synchronously on every assignment, including when the value
             // is unchanged.
-            DataCache.Instance.Store(DataCacheKey.SettingsData, SessionData.Data).Wait();
+            DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Data).Wait();
         }
     }
 }

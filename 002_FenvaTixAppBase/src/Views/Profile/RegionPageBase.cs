@@ -17,6 +17,8 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.Maui.ApplicationModel;
 using Mopups.Services;
 using AvailableRegion = FenvaTix.Base.Student.Session.Profile.AvailableRegion;
+using DataCache = FenvaTix.App.Base.Managers.DataCache;
+using RequestHelper = FenvaTix.App.Base.Managers.RequestHelper;
 
 namespace FenvaTix.App.Base.Views.Profile;
 
@@ -116,7 +118,7 @@ public abstract class RegionPageBase : ContentPage
     /// region ticked; basic tasks never count as a selection.
     /// </summary>
     private bool _RegionSelected =>
-        AvailableRegions?.Any(x => x.IsSelected && x.IsVisible && (x.Type == AvailableRegion.AvailableRegionType.Region || x.Type == AvailableRegion.AvailableRegionType.APK))
+        AvailableRegions?.Any(x => x.IsSelected && x.IsVisible && (x.Type == AvailableRegion.AvailableRegionType.Region || x.Type == AvailableRegion.AvailableRegionType.TechPackage))
         == true || SessionData.Instance.StartupData?.Settings?.AllowLocationChange == false;
     
     public string DownloadButtonTitle
@@ -132,7 +134,7 @@ public abstract class RegionPageBase : ContentPage
             {
                 return StringTableManager.Instance.GetText(AppConfigManager.Instance.ProfileRegionDownloadButtonTitleKey);
             }
-            return string.Format(StringTableManager.Instance.GetText(AppConfigManager.Instance.ProfileRegionDownloadButtonSizeTitleKey), _ExpectedDownloadSize.GetFormattedSize());
+            return string.Format(StringTableManager.Instance.GetText(AppConfigManager.Instance.ProfileRegionDownloadButtonSizeTitleKey), FenvaTix.Base.Student.Util.Helpers.GetFormattedSize(_ExpectedDownloadSize));
         }
     }
 
@@ -162,7 +164,7 @@ public abstract class RegionPageBase : ContentPage
             {
                 device = StringTableManager.Instance.GetText("DC3_Region_Storage_Device");
             }
-            return string.Format(StringTableManager.Instance.GetText("DC3_Region_Storage"), device, DownloadManager.Instance.FreeDiskSpace.GetFormattedSize()).GetFormattedStringFromText();
+            return TextUtil.GetFormattedStringFromText(string.Format(StringTableManager.Instance.GetText("DC3_Region_Storage"), device, FenvaTix.Base.Student.Util.Helpers.GetFormattedSize(DownloadManager.Instance.FreeDiskSpace)));
         }
     }
     #endregion
@@ -226,7 +228,7 @@ public abstract class RegionPageBase : ContentPage
                 IsVisible = !availableRegion.IsTechPackage || techPackagesCount > 1,
                 DownloadFileSize = availableRegion.DownloadFileSize,
                 RemainingFileSize = Math.Max(availableRegion.DownloadFileSize - downloadedFileSize, 0),
-                Type = availableRegion.IsTechPackage ? AvailableRegion.AvailableRegionType.APK : AvailableRegion.AvailableRegionType.Region
+                Type = availableRegion.IsTechPackage ? AvailableRegion.AvailableRegionType.TechPackage : AvailableRegion.AvailableRegionType.Region
             });
         }
 
@@ -264,7 +266,7 @@ public abstract class RegionPageBase : ContentPage
             var requestManager = new RequestManager(TimeSpan.FromSeconds(90));
             var response = await requestManager.SetAvailableRegions(new SetAvailableRegionsRequest
             {
-                Regions = AvailableRegions.Where(x => x.IsSelected && (x.Type == AvailableRegion.AvailableRegionType.Region || x.Type == AvailableRegion.AvailableRegionType.APK)).Select(x => x.Id).ToList()
+                Regions = AvailableRegions.Where(x => x.IsSelected && (x.Type == AvailableRegion.AvailableRegionType.Region || x.Type == AvailableRegion.AvailableRegionType.TechPackage)).Select(x => x.Id).ToList()
             });
 
             // Any status other than "100", including a null response, counts as failure.
@@ -308,7 +310,7 @@ public abstract class RegionPageBase : ContentPage
         
         // Remove flag after completion and save persistently
         SessionData.Instance.Data.RequireRegionSelection = null;
-        await DataCache.Instance.Store(DataCacheKey.SessionData, SessionData.Instance.Data);
+        await DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Instance.Data);
         return true;
     }
 
@@ -407,7 +409,7 @@ public abstract class RegionPageBase : ContentPage
             // Saved before the downloads begin, so a restart treats content as offline even if
             // downloads are unfinished.
             SessionData.Data.VideosDownloaded = true;
-            await DataCache.Instance.Store(DataCacheKey.SessionData, SessionData.Data);
+            await DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Data);
             
             DownloadManager.Instance.IsDownloading = true;
             _IsDownloadStarted = true;
@@ -481,7 +483,7 @@ public abstract class RegionPageBase : ContentPage
             {
                 // Marks content as used online so the app does not expect local files.
                 SessionData.Data.VideosDownloaded = false;
-                await DataCache.Instance.Store(DataCacheKey.SessionData, SessionData.Instance.Data);
+                await DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Instance.Data);
                 
                 await StartApp();
             }

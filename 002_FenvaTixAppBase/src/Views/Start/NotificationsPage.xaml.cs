@@ -29,7 +29,7 @@ namespace FenvaTix.App.Base.Views.Start
         {
             // Set in memory before caching so the stored session carries the choice.
             SessionData.Instance.Data.PushNotificationsEnabled = status;
-            await DataCache.Instance.Store(DataCacheKey.SessionData, SessionData.Instance.Data);
+            await DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Instance.Data);
         }
 
         private async void OnAcceptClicked(object sender, EventArgs e)

@@ -9,7 +9,6 @@ using FenvaTix.App.Base.Helpers;
 using FenvaTix.App.Base.Managers;
 using FenvaTix.App.Base.Views.BasicTasks;
 using FenvaTix.App.Base.Views.Dashboard;
-using FenvaTix.App.Base.Views.Lists;
 using FenvaTix.App.Base.Views.Test;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter;

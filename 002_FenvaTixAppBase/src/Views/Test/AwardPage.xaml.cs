@@ -1,4 +1,3 @@
-using FenvaTix.App.Base.ViewModels.Settings;
 using FenvaTix.Base.Student.Models.ServiceAccess;
 using FenvaTix.Base.Student.Util;
 using Microsoft.Maui.Controls;

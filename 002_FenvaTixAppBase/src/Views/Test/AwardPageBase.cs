@@ -28,13 +28,13 @@ namespace FenvaTix.App.Base.Views.Test
 			get
 			{
 				switch (_Type) {
-					case AwardType.FirstTest:
+					case AwardType.FirstTestPassed:
 						return "FirstTest";
-					case AwardType.Tests:
+					case AwardType.TestsPassed:
 						return "Tests";
-					case AwardType.Tests2:
+					case AwardType.TestsPassedTwice:
 						return "Tests2";
-					case AwardType.BasicTasks:
+					case AwardType.BasicTasksPassed:
 						return "BasicTasks";
 					default:
 						throw new ArgumentException($"Unknown AwardType {_Type}");
@@ -47,7 +47,7 @@ namespace FenvaTix.App.Base.Views.Test
 			get
 			{
 				var res = StringTableManager.Instance.GetText($"DC3_Award_Title_{Key}");
-				if (_Type == AwardType.BasicTasks) {
+				if (_Type == AwardType.BasicTasksPassed) {
 					// The BasicTasks title is a format string whose placeholder receives the
 					// licence class.
 					res = string.Format(res, _BasicTasksLicenseClass.LicenseClass);
@@ -69,13 +69,13 @@ namespace FenvaTix.App.Base.Views.Test
 			get
 			{
 				switch (_Type) {
-					case AwardType.FirstTest:
+					case AwardType.FirstTestPassed:
 						return "firsttest";
-					case AwardType.Tests:
+					case AwardType.TestsPassed:
 						return "tests";
-					case AwardType.Tests2:
+					case AwardType.TestsPassedTwice:
 						return "tests2";
-					case AwardType.BasicTasks:
+					case AwardType.BasicTasksPassed:
 						// The image name follows the short name of the licence class, and a null
 						// licence class throws here.
 						return $"class_{_BasicTasksLicenseClass.GetShortName()}";

@@ -10,9 +10,7 @@ using FenvaTix.App.Base.Extensions;
 using FenvaTix.App.Base.Managers;
 using FenvaTix.App.Base.Resources;
 using FenvaTix.App.Base.Services;
-using FenvaTix.Base.Student.Interfaces.Networking;
 using FenvaTix.Base.Student.Managers;
-using FenvaTix.Base.Student.Resources;
 using FenvaTix.Base.Student.Session;
 using FenvaTix.Base.Student.Session.Test;
 using FenvaTix.Base.Student.Util;
@@ -22,11 +20,11 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Graphics;
 using Mopups.Services;
-using ProgressView = FenvaTix.App.Base.Controls.ProgressView;
 
 namespace FenvaTix.App.Base.Views.Test;
 
 using Test = FenvaTix.Base.Student.Session.Test.Test;
+using DataCache = FenvaTix.App.Base.Managers.DataCache;
 
 public abstract class QuestionPageBase : ContentPage
 {
@@ -342,7 +340,7 @@ public abstract class QuestionPageBase : ContentPage
     {
         SessionData.Data.BasicTaskCheckPointInstructionsShown = true;
         // The flag is stored in the cache so the instructions stay hidden on later sessions.
-        DataCache.Instance.Store(DataCacheKey.SessionData, SessionData.Data);
+        DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Data);
         OnPropertyChanged(nameof(ShowBasicTaskCheckPointInstructions));
     });
 

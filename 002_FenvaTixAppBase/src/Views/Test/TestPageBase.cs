@@ -212,7 +212,7 @@ public abstract class TestPageBase : ContentPage
                 TestSession.TestEnded += OnTestEnded;
                 await Navigation.PushModalAsync(DCApplication.Instance.GetNavigationPage(DCApplication.Instance.GetQuestionPage(TestSession)));
             }
-            else if(SessionData.Instance.StartupData?.User?.DemoMode == DemoMode.unlimited)
+            else if(SessionData.Instance.StartupData?.User?.DemoMode == DemoMode.DemoAccount)
             {
                 await Navigation.PushModalAsync(DCApplication.Instance.GetRegisterPage(true));
             }
@@ -284,7 +284,7 @@ public abstract class TestPageBase : ContentPage
                     
                     // Saves the session data on every branch that does not return early, so the
                     // award flags and the review counter are kept.
-                    await DataCache.Instance.Store(DataCacheKey.SessionData,
+                    await DataCache.Instance.Store(DataCacheKey.LocalData,
                         SessionData.Instance.Data);
                 });
             }
@@ -323,18 +323,18 @@ public abstract class TestPageBase : ContentPage
     private async void ShowFirstTestPassedAward()
     {
         await Navigation.PushModalAsync(DCApplication.Instance.GetNavigationPage(
-            DCApplication.Instance.GetAwardPage(AwardType.AwardType1, null)));
+            DCApplication.Instance.GetAwardPage(AwardType.FirstTestPassed, null)));
     }
     
     private async void ShowAllTestsPassedTwiceAward()
     {
         await Navigation.PushModalAsync(DCApplication.Instance.GetNavigationPage(
-            DCApplication.Instance.GetAwardPage(AwardType.AwardType3, null)));
+            DCApplication.Instance.GetAwardPage(AwardType.TestsPassedTwice, null)));
     }
     
     private async void ShowAllTestsPassedAward()
     {
         await Navigation.PushModalAsync(DCApplication.Instance.GetNavigationPage(
-            DCApplication.Instance.GetAwardPage(AwardType.AwardType2, null)));
+            DCApplication.Instance.GetAwardPage(AwardType.TestsPassed, null)));
     }
 }

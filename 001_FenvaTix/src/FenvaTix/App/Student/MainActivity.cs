@@ -1,3 +1,4 @@
+#if ANDROID
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -49,3 +50,4 @@ public class MainActivity : Base.MainActivity
         return false;
     }
 }
+#endif

@@ -11,6 +11,10 @@ public static class MauiProgram
 {
     public static MauiApp CreateMauiApp()
     {
+        // The App's constructor reads both configurations, so they are set before it is built.
+        FenvaTix.Base.Student.Managers.ConfigManager.Instance = new Managers.ConfigManager();
+        FenvaTix.App.Base.Managers.AppConfigManager.Instance = new Managers.AppConfigManager();
+
         var builder = MauiApp.CreateBuilder();
         builder
             .UseMauiApp<App>()
@@ -50,6 +54,7 @@ public static class MauiProgram
             .UseMauiMaps()
             .UseSkiaSharp()
             .ConfigureMopups();
+        builder.Services.AddLocalization();
 
         return builder.Build();
     }

@@ -1,4 +1,6 @@
+#if ANDROID
 namespace FenvaTix.App.Student {
 	public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant {
 	}
 }
+#endif

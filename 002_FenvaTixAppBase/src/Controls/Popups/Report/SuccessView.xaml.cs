@@ -3,7 +3,6 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace FenvaTix.App.Base.Controls.Popups.Report
 {
-    [XamlFilePath("Controls/Popups/Report/SuccessView.xaml")]
     public partial class SuccessView : ContentView
     {
         /// <summary>
