@@ -348,7 +348,7 @@ namespace FenvaTix.App.Base
 
             // Uses the last path segment as the token, so for "/a/b/abc" the token is "abc". A URI
             // with no path segments does nothing.
-            var token = uri?.Segments?.LastOrDefault();
+            var token = uri?.Segments?.LastOrDefault()?.Trim('/');
             if (!string.IsNullOrEmpty(token))
             {
                 Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(async () =>
@@ -357,6 +357,15 @@ namespace FenvaTix.App.Base
                     // main thread, so two links arriving close together can both start.
                     _AppLinkLock = true;
                     await Task.Delay(100);
+
+                    // With no session the token is a demo account's: its region page opens over
+                    // the login page.
+                    if (string.IsNullOrEmpty(SessionData.Instance.Data?.SessionId))
+                    {
+                        await Application.Current.MainPage.Navigation.PushAsync(Instance.GetDemoRegionPage(new DemoAccount { Token = token }));
+                        _AppLinkLock = false;
+                        return;
+                    }
 
                     await MopupService.Instance.PushAsync(new LoadingIndicatorPopup(), true);
 

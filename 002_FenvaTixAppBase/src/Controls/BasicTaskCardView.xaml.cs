@@ -9,7 +9,7 @@ public partial class BasicTaskCardView : ContentView
     public static readonly BindableProperty ImageProperty = BindableProperty.Create(nameof(Image), typeof(string), typeof(BasicTaskCardView));
     public static readonly BindableProperty QuestionsTitleProperty = BindableProperty.Create(nameof(QuestionsTitle), typeof(string), typeof(BasicTaskCardView));
     public static readonly BindableProperty IsCompletedProperty = BindableProperty.Create(nameof(IsCompleted), typeof(bool), typeof(BasicTaskCardView), propertyChanged:OnIsCompletedChanged);
-    public static readonly BindableProperty ProgressProperty = BindableProperty.Create(nameof(Progress), typeof(double), typeof(CardView), propertyChanged:OnProgressChanged);
+    public static readonly BindableProperty ProgressProperty = BindableProperty.Create(nameof(Progress), typeof(double), typeof(BasicTaskCardView), propertyChanged:OnProgressChanged);
     public static readonly BindableProperty HasArrowProperty = BindableProperty.Create(nameof(HasArrow), typeof(bool), typeof(BasicTaskCardView), propertyChanged:OnHasArrowChanged);
     
     public event EventHandler? Clicked;

@@ -46,7 +46,7 @@ public class TextUtil
             }
             else if (SemiBold && !Italic)
             {
-                span.FontFamily = DCApplication.Instance.GetStringResource("AppSemiBoldFontFamily");
+                span.FontFamily = DCApplication.Instance.GetStringResource("AppSemiboldFontFamily");
             }
             else if (!Bold && Italic && !SemiBold && Italic)
             {
