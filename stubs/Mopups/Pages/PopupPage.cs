@@ -27,4 +27,10 @@ public class PopupPage : ContentPage
         get => (IPopupAnimation)GetValue(AnimationProperty);
         set => SetValue(AnimationProperty, value);
     }
+
+    /// <summary>
+    /// A popup is not a page of the window's navigation, so by default back does not pop any page;
+    /// false tells the caller to close the popup.
+    /// </summary>
+    protected override bool OnBackButtonPressed() => false;
 }
