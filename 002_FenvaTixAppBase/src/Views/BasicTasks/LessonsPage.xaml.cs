@@ -66,8 +66,9 @@ public partial class LessonsPage
     {
         base.OnAppearing();
         // Rebuilds the list so progress changed on a detail page shows when returning; the
-        // property raises no change notice, so the new list is not pushed to the binding here.
+        // property raises no change notice of its own, so it is raised here.
         InitLessons();
+        OnPropertyChanged(nameof(Lessons));
     }
 
     public List<Lesson> Lessons { get; private set; }
