@@ -66,7 +66,8 @@ sealed class ScreenReader
         if (page != null)
         {
             var title = ShowsTitle(page) ? $" \"{Clean(page.Title)}\"" : "";
-            reader.Header($"== {page.GetType().Name}{title} ==");
+            var rtl = ((IVisualElementController)page).EffectiveFlowDirection.HasFlag(EffectiveFlowDirection.RightToLeft) ? " (right-to-left)" : "";
+            reader.Header($"== {page.GetType().Name}{title}{rtl} ==");
             foreach (var toolbarItem in page.ToolbarItems)
             {
                 var item = toolbarItem;
