@@ -298,6 +298,8 @@ public abstract class RegionPageBase : ContentPage
 
         if (!string.IsNullOrEmpty(error))
         {
+            // Hide the callers' waiting popup, so the error is not shown above it
+            await MopupService.Instance.PopAsyncSecure();
             await MopupService.Instance.PushAsync(new NotificationPopup
             {
                 Type = NotificationPopup.NotificationPopupType.Error,
@@ -458,10 +460,10 @@ public abstract class RegionPageBase : ContentPage
                 }
                 DownloadManager.Instance.Start();
             });
-        }
 
-        // Hide waiting popup
-        await MopupService.Instance.PopAsyncSecure();
+            // Hide waiting popup
+            await MopupService.Instance.PopAsyncSecure();
+        }
     }
 
     public Command OnUseOnlineClicked => new Command(async () =>
@@ -486,10 +488,10 @@ public abstract class RegionPageBase : ContentPage
                 await DataCache.Instance.Store(DataCacheKey.LocalData, SessionData.Instance.Data);
                 
                 await StartApp();
-            }
 
-            // Hide waiting popup
-            await MopupService.Instance.PopAsyncSecure();
+                // Hide waiting popup
+                await MopupService.Instance.PopAsyncSecure();
+            }
             
             _Clicked = false;
         }
