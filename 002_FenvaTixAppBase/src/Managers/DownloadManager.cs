@@ -146,7 +146,7 @@ public class DownloadManager
             case DownloadItem.DownloadItemType.Region:
             {
                 // Region items are matched by region id, and the matching region may be of type
-                // Region or Drive.
+                // Region or TechPackage.
                 var downloadItems = Instance.DownloadItems
                     ?.Where(x => x.RegionId == downloadItem.RegionId &&
                                  x.ItemType == DownloadItem.DownloadItemType.Region);
@@ -184,8 +184,9 @@ public class DownloadManager
 
         if (availableRegion != null)
         {
-            // Set on the main thread because this runs on download worker threads.
-            MainThread.BeginInvokeOnMainThread(() => { availableRegion.RemainingFileSize = bytesRemaining; });
+            // Set on the main thread because this runs on download worker threads; waited for, so
+            // the completion checks below see it.
+            MainThread.InvokeOnMainThreadAsync(() => { availableRegion.RemainingFileSize = bytesRemaining; }).Wait();
         }
         else
         {
