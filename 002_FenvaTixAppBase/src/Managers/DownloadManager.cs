@@ -184,9 +184,8 @@ public class DownloadManager
 
         if (availableRegion != null)
         {
-            // Set on the main thread because this runs on download worker threads; waited for, so
-            // the completion checks below see it.
-            MainThread.InvokeOnMainThreadAsync(() => { availableRegion.RemainingFileSize = bytesRemaining; }).Wait();
+            // Set on the main thread; Download reports there, so this runs at once.
+            MainThread.BeginInvokeOnMainThread(() => { availableRegion.RemainingFileSize = bytesRemaining; });
         }
         else
         {
@@ -464,7 +463,9 @@ public class DownloadManager
         downloadItem.ExpectedSize = size;
         downloadItem.BytesReceived = size;
 
-        FireDownloadProgressUpdated(downloadItem);
+        // Reported on the main thread one item at a time, so the workers' remaining sizes are
+        // summed and set in order and the completion checks see them.
+        await MainThread.InvokeOnMainThreadAsync(() => FireDownloadProgressUpdated(downloadItem));
 
         LogManager.Log("Download " + downloadItem.Url + " completed");
     }
