@@ -38,6 +38,7 @@ public class FirstRunTests
 		Assert.Contains("Button \"Total size: 1 MB\"", regions);
 		var done = After(output, "screen");
 		Assert.Contains("Label \"Berlin\"\n[4] Label \"Download complete\"", done);
+		Assert.Contains("Label \"Technik PKW\"\n[7] Label \"Download complete\"", done);
 		Assert.Contains("Label \"Session upload completed\"", done);
 		Assert.DoesNotContain("Hamburg", done);
 		Assert.Equal(81920, new FileInfo(Path.Combine(device.DataDir, "berlin-kreisverkehr.mp4")).Length);
