@@ -146,7 +146,7 @@ public class DownloadManager
             case DownloadItem.DownloadItemType.Region:
             {
                 // Region items are matched by region id, and the matching region may be of type
-                // Region or Drive.
+                // Region or TechPackage.
                 var downloadItems = Instance.DownloadItems
                     ?.Where(x => x.RegionId == downloadItem.RegionId &&
                                  x.ItemType == DownloadItem.DownloadItemType.Region);
@@ -184,7 +184,7 @@ public class DownloadManager
 
         if (availableRegion != null)
         {
-            // Set on the main thread because this runs on download worker threads.
+            // Set on the main thread; Download reports there, so this runs at once.
             MainThread.BeginInvokeOnMainThread(() => { availableRegion.RemainingFileSize = bytesRemaining; });
         }
         else
@@ -463,7 +463,9 @@ public class DownloadManager
         downloadItem.ExpectedSize = size;
         downloadItem.BytesReceived = size;
 
-        FireDownloadProgressUpdated(downloadItem);
+        // Reported on the main thread one item at a time, so the workers' remaining sizes are
+        // summed and set in order and the completion checks see them.
+        await MainThread.InvokeOnMainThreadAsync(() => FireDownloadProgressUpdated(downloadItem));
 
         LogManager.Log("Download " + downloadItem.Url + " completed");
     }
