@@ -395,14 +395,17 @@ namespace FenvaTix.App.Base.Views.Start
             get => m_isRefreshing;
             set
             {
-                // Only a real change starts work. Setting false inside RefreshData therefore does
-                // not start another refresh. Each true triggers a full reload with the click lock
-                // held.
+                // Only a real change to true starts work. Setting false inside RefreshData therefore
+                // does not start another refresh. Each true triggers a full reload with the click
+                // lock held.
                 if (m_isRefreshing != value)
                 {
                     m_isRefreshing = value;
                     OnPropertyChanged();
-                    _ = RefreshData().ConfigureAwait(false);
+                    if (value)
+                    {
+                        _ = RefreshData().ConfigureAwait(false);
+                    }
                 }
             }
         }
