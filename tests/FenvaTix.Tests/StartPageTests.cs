@@ -11,9 +11,12 @@ public class StartPageTests
 		"tap Use only online mode", "tap English", "tap Next", "tap Later",
 	];
 
+	/// <summary>Each command with the screen after it, elements unnumbered: [0] is the screen at start.</summary>
+	public static string[] Screens(string output) => Regex.Replace(output, @"(?m)^\[\d+\] ", "").Split("\n> ");
+
 	/// <summary>Runs Login and then the commands: [0] is the Start page, [i] the screen after commands[i - 1].</summary>
 	public static string[] RunLoggedIn(Device device, params string[] commands) =>
-		device.Run([.. Login, .. commands]).Split("\n> ")[Login.Length..];
+		Screens(device.Run([.. Login, .. commands]))[Login.Length..];
 
 	/// <summary>A test result not sent yet, finished the given minutes ago, as the app keeps it.</summary>
 	static void Pending(Device device, params (string Test, int Wrong, int MinutesAgo)[] results) =>
@@ -21,7 +24,7 @@ public class StartPageTests
 			$"{{\"TestId\":\"{r.Test}\",\"CorrectAnswersCount\":1,\"WrongAnswersCount\":{r.Wrong},\"Timestamp\":{DateTimeOffset.UtcNow.AddMinutes(-r.MinutesAgo).ToUnixTimeSeconds()}}}")) + "]");
 
 	/// <summary>The dashboard's status line under a test's name.</summary>
-	static string Status(string screen, string test) => Regex.Match(screen, $"Label \"{test}\"\n\\[\\d+\\] Label \"([^\"]*)\"").Groups[1].Value;
+	static string Status(string screen, string test) => Regex.Match(screen, $"Label \"{test}\"\nLabel \"([^\"]*)\"").Groups[1].Value;
 
 	[Fact]
 	public async Task StartPageSendsOldPendingResultsAndItsTilesOpenTheirPages()
@@ -63,7 +66,7 @@ public class StartPageTests
 		Assert.Equal("Failed", Status(s[1], "Technik PKW: Bremsen"));
 		Assert.Equal("unseen", Status(s[1], "Berlin: Gefahrenlehre"));
 		Assert.Empty(state.SavedResults);
-		Assert.Matches("Label \"Rückwärts einparken\"\n.*Label \"1\"\n.*Label \"2\"", s[2]);
+		Assert.Matches("Label \"Rückwärts einparken\"\nLabel \"1\"\nLabel \"2\"", s[2]);
 		Assert.Contains("Image \"award_firsttest_achieved\"", s[3]);
 		Assert.Contains("Image \"award_tests\"", s[3]);
 	}
@@ -75,10 +78,10 @@ public class StartPageTests
 
 		var s = RunLoggedIn(device, "tap more", "tap Legal", "back", "tap Terms", "back", "tap Privacy");
 
-		Assert.Contains("Label \"Lena Schmidt\"\n[3] Label \"student@fenvatix.example\"", s[1]);
-		Assert.Contains("== TextPage \"Legal\" ==\n[1] Label \"Legal notice: placeholder", s[2]);
-		Assert.Contains("== TextPage \"Terms and Conditions\" ==\n[1] Label \"Terms of use: placeholder", s[4]);
-		Assert.Contains("== TextPage \"Privacy Policy\" ==\n[1] Label \"Privacy policy: placeholder", s[6]);
+		Assert.Contains("Label \"Lena Schmidt\"\nLabel \"student@fenvatix.example\"", s[1]);
+		Assert.Contains("== TextPage \"Legal\" ==\nLabel \"Legal notice: placeholder", s[2]);
+		Assert.Contains("== TextPage \"Terms and Conditions\" ==\nLabel \"Terms of use: placeholder", s[4]);
+		Assert.Contains("== TextPage \"Privacy Policy\" ==\nLabel \"Privacy policy: placeholder", s[6]);
 	}
 
 	[Fact]
