@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using FenvaTix.Base.Student.Models.ServiceAccess;
 using FenvaTix.Base.Student.Session;
 using TestProgress = FenvaTix.Base.Student.Session.Test.TestProgress;
+using static FenvaTix.Tests.StartPageTests;
 using static FenvaTix.Tests.TheoryTestTests;
 
 namespace FenvaTix.Tests;

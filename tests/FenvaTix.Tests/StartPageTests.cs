@@ -5,11 +5,7 @@ namespace FenvaTix.Tests;
 public class StartPageTests
 {
 	/// <summary>The seeded student from the Login page to the Start page (online only, English, no notifications).</summary>
-	public static readonly string[] Login =
-	[
-		"type Email student@fenvatix.example", "type Password student123", "tap Login",
-		"tap Use only online mode", "tap English", "tap Next", "tap Later",
-	];
+	public static readonly string[] Login = LoginTests.LogInToStart("student@fenvatix.example", "student123");
 
 	/// <summary>Each command with the screen after it, elements unnumbered: [0] is the screen at start.</summary>
 	public static string[] Screens(string output) => Regex.Replace(output, @"(?m)^\[\d+\] ", "").Split("\n> ");

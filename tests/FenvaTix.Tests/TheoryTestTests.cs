@@ -3,18 +3,12 @@ using System.Text.RegularExpressions;
 using FenvaTix.Server.Data;
 using ServiceQuestion = FenvaTix.Base.Student.Models.ServiceAccess.Question;
 using SessionQuestion = FenvaTix.Base.Student.Session.Test.Question;
+using static FenvaTix.Tests.StartPageTests;
 
 namespace FenvaTix.Tests;
 
 public class TheoryTestTests
 {
-	/// <summary>From a new data folder to the Start page: login, online mode, English, notifications later.</summary>
-	public static readonly string[] Login =
-	[
-		"type Email student@fenvatix.example", "type Password student123", "tap Login",
-		"tap Use only online mode", "tap English", "tap Next", "tap Later",
-	];
-
 	/// <summary>
 	/// Opens a test of the list and answers it up to its result page. The questions come shuffled, so
 	/// each round taps the answers of every question (the others' are not on the screen), then Next
