@@ -346,8 +346,8 @@ static class Program
     /// <summary>
     /// Waits until the app has settled: nothing queued, running or scheduled on the UI thread,
     /// no async void method of the app still running, no HTTP request in flight, the process
-    /// not busy (work off the UI thread), no delay (one-shot timer) ending within 3 s, and all
-    /// of it for the quiet period. Something that
+    /// not busy (work off the UI thread, no thread-pool thread running a work item), no delay
+    /// (one-shot timer) ending within 3 s, and all of it for the quiet period. Something that
     /// never ends (a loading animation's loop, say) is settled once no request is in flight and
     /// the screen has stayed the same for 2 s; and nothing waits longer than FENVATIX_SETTLE_MS.
     /// </summary>
@@ -367,7 +367,7 @@ static class Program
                 return;
             }
             var httpQuiet = HttpWatch.Instance.InFlight == 0 && now - HttpWatch.Instance.LastChange >= _settings.QuietMs;
-            var cpuQuiet = Cpu.UsedMs(_settings.QuietMs) <= _settings.QuietMs * 0.1 && ThreadPool.PendingWorkItemCount == 0;
+            var cpuQuiet = Cpu.UsedMs(_settings.QuietMs) <= _settings.QuietMs * 0.1 && ThreadPool.PendingWorkItemCount == 0 && PoolThreadsBusy == 0;
             if (httpQuiet && cpuQuiet && !_ui.HasWork && _ui.PendingOperations == 0 && now - _ui.LastActivity >= _settings.QuietMs
                 && !TimerWatch.OneShotDueWithin(TimerHorizonMs))
             {
@@ -400,6 +400,17 @@ static class Program
     }
 
     static readonly CpuWatch Cpu = new();
+
+    /// <summary>Thread-pool threads running a work item now (an app's Task.Run body, say).</summary>
+    static int PoolThreadsBusy
+    {
+        get
+        {
+            ThreadPool.GetMaxThreads(out var max, out _);
+            ThreadPool.GetAvailableThreads(out var available, out _);
+            return max - available;
+        }
+    }
 
     /// <summary>A one-shot timer (Task.Delay) due within this counts as work still to come.</summary>
     const int TimerHorizonMs = 3000;
