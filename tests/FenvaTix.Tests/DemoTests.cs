@@ -28,6 +28,32 @@ public class DemoTests
 		Assert.Contains("U2", device.Server.State.Sessions.Values);
 	}
 
+	/// <summary>
+	/// The demo session opened by the link keeps its token: a refused add-on serial shows its error
+	/// and keeps the session, an accepted one signs in again with the token.
+	/// </summary>
+	[Fact]
+	public async Task AnAddOnSerialInADemoLinkSessionSignsInAgainWithTheToken()
+	{
+		await using var device = await Device.Start();
+		device.Settings["FENVATIX_POSITION"] = "52.52,13.40";
+
+		var output = device.Run(DemoLink, "tap Or search", "tap Berlin-Spandau", "tap Save", "type Mandatory Fahrschule Nord", "tap Done",
+			"tap Use only online mode", "tap English", "tap Next", "tap Later", "tap more", "tap Register",
+			"type 2 FVTX-0000-0000-0000-9", "tap Next", "back", "type 2 FVTX-8L4N-R1S3-C35B-7", "tap Next",
+			"tap Use only online mode", "tap English", "tap Next", "tap Later", "tap more");
+
+		Assert.Contains("Tap \"Please enter a valid serial number.\"", output);
+		var profile = Device.LastScreen(output);
+		Assert.StartsWith("\n> tap more\n== ProfilePage", profile);
+		Assert.DoesNotContain("Register", profile);
+		lock (device.Server.State)
+		{
+			Assert.Equal(0, device.Server.State.UserById("U2").Demo);
+			Assert.Equal(2, device.Server.State.Sessions.Values.Count(id => id == "U2"));
+		}
+	}
+
 	[Fact]
 	public async Task AnUnknownZipAndAFailedLoginShowAnErrorAndStay()
 	{

@@ -47,24 +47,27 @@ public class RegisterTests
 	}
 
 	/// <summary>
-	/// The session keeps no credentials for this product (SessionData.CreateNewSession), so the
-	/// re-login after the add-on serial is refused and shows the common error.
+	/// After the accepted add-on serial the app signs in again with the e-mail and password kept
+	/// from the login page and leads through the main page chain of the unlocked account.
 	/// </summary>
 	[Fact]
-	public async Task AnAddOnSerialFromTheProfileUnlocksTheDemoAccountButTheReLoginFails()
+	public async Task AnAddOnSerialFromTheProfileUnlocksTheDemoAccountAndSignsInAgain()
 	{
 		await using var device = await Device.Start();
 
 		var output = device.Run(LoginTests.LogInToStart("demo@fenvatix.example", "demo123", "5")
-			.Concat(new[] { "tap more", "tap Register", "type 2 FVTX-8L4N-R1S3-C35B-7", "tap Next" }).ToArray());
+			.Concat(new[] { "tap more", "tap Register", "type 2 FVTX-8L4N-R1S3-C35B-7", "tap Next",
+				"tap Use only online mode", "tap English", "tap Next", "tap Later", "tap more" }).ToArray());
 
-		var screen = Device.LastScreen(output);
-		Assert.DoesNotContain("Driver school code", screen);
-		Assert.EndsWith("== popup NotificationPopup ==\n[8] Tap \"Error\"\n[9] ImageButton \"close\"", screen);
+		Assert.Contains("> tap Next\n== RegionPage ==", output);
+		var profile = Device.LastScreen(output);
+		Assert.StartsWith("\n> tap more\n== ProfilePage", profile);
+		Assert.DoesNotContain("Register", profile);
 		lock (device.Server.State)
 		{
 			var user = device.Server.State.Users.Single(u => u.Email == "demo@fenvatix.example");
 			Assert.Equal((0, "FVTX-8L4N-R1S3-C35B-7"), (user.Demo, user.Serial));
+			Assert.Equal(2, device.Server.State.Sessions.Values.Count(id => id == user.Id));
 		}
 	}
 }

@@ -55,8 +55,8 @@ namespace FenvaTix.Base.Student.Session
 
         /// <summary>
         /// Always replaces Instance.Data, not this object's, and writes it to the cache.
-        /// Credentials are set only for the FahrPraxis product. Email wins over token, and with
-        /// neither the session has no credentials.
+        /// Credentials are set only for the FenvaTix and FahrPraxis products. Email wins over token,
+        /// and with neither the session has no credentials.
         /// </summary>
         public async Task CreateNewSession(string id, string email = null, string password = null, string token = null, bool requireRegionSelection = true, bool requireLanguageSelection = true, bool? pushNotificationsEnabled = null)
 		{
@@ -67,7 +67,7 @@ namespace FenvaTix.Base.Student.Session
                 RequireLanguageSelection = requireLanguageSelection,
                 PushNotificationsEnabled = pushNotificationsEnabled
             };
-			if (ConfigManager.Instance.ProductType == ProductType.FahrPraxis)
+			if (ConfigManager.Instance.ProductType is ProductType.FenvaTix or ProductType.FahrPraxis)
 			{
 				if (!string.IsNullOrEmpty(email))
 				{
