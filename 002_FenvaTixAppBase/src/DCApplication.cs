@@ -351,11 +351,11 @@ namespace FenvaTix.App.Base
             var token = uri?.Segments?.LastOrDefault()?.Trim('/');
             if (!string.IsNullOrEmpty(token))
             {
+                // As on the notification path, the lock is set before the work is queued, so a
+                // second link arriving before it runs is ignored.
+                _AppLinkLock = true;
                 Microsoft.Maui.ApplicationModel.MainThread.BeginInvokeOnMainThread(async () =>
                 {
-                    // Unlike the notification path, the lock is only set once this runs on the
-                    // main thread, so two links arriving close together can both start.
-                    _AppLinkLock = true;
                     await Task.Delay(100);
 
                     // With no session the token is a demo account's: its region page opens over

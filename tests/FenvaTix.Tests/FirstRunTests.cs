@@ -30,6 +30,8 @@ public class FirstRunTests
 	public async Task DownloadFetchesTheSelectedMediaThenTheChainEndsOnTheStartPage()
 	{
 		await using var device = await Device.Start();
+		// A video without a thumbnail is downloaded as the others are.
+		device.Server.State.Cards.Single(c => c.Id == "10").Groups[0].Items[1].Video.Thumb = null;
 
 		var output = device.Run(AfterLogin("tap Total size", "wait 1", "screen", "tap Done", "tap English", "tap Next", "tap Later"));
 
@@ -42,6 +44,8 @@ public class FirstRunTests
 		Assert.Contains("Label \"Session upload completed\"", done);
 		Assert.DoesNotContain("Hamburg", done);
 		Assert.Equal(81920, new FileInfo(Path.Combine(device.DataDir, "berlin-kreisverkehr.mp4")).Length);
+		Assert.True(File.Exists(Path.Combine(device.DataDir, "berlin-linksabbiegen.mp4")));
+		Assert.False(File.Exists(Path.Combine(device.DataDir, "berlin-linksabbiegen.jpg")));
 		Assert.True(File.Exists(Path.Combine(device.DataDir, "task-berg-detail.mp4")));
 		Assert.False(File.Exists(Path.Combine(device.DataDir, "hamburg-elbtunnel.mp4")));
 		Assert.Equal(new[] { "10", "30" }, Regions(device.Server));
@@ -149,7 +153,7 @@ public class FirstRunTests
 		Assert.False(Stored(device, "PushNotificationsEnabled").GetBoolean());
 	}
 
-	sealed class OnLine(Action<string> action) : StringWriter
+	internal sealed class OnLine(Action<string> action) : StringWriter
 	{
 		public override void WriteLine(string value) => action(value);
 	}

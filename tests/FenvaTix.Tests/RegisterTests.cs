@@ -30,8 +30,8 @@ public class RegisterTests
 			"type 2 FPRX-2H6J-W5X8-D46C-1", "tap Next", "back",
 			"type 2 FVTX-0000-0000-0000-9", "tap Next", "back",
 			"type 2 FVTX-7K3M-Q9P2-B24A-1", "type 8 FSMUSTER2", "tap Next", "back", "type 8 FSMUSTER1", "tap Next",
-			"type 2 A", "type 3 B", "type 4 student@fenvatix.example", "type 5 x", "type 6 x", "tap 8", "tap 10", "tap Register", "back",
-			"type 4 student@", "tap Register");
+			"type 2 A", "type 3 B", "type 4 student@fenvatix.example", "type 5 x", "type 6 y", "tap 8", "tap 10", "tap Register", "back",
+			"type 6 x", "tap Register", "back", "type 4 student@", "tap Register");
 
 		var popups = output.Split("== popup NotificationPopup ==\n").Skip(1).Select(p => p.Split('\n')[0]).ToArray();
 		Assert.Equal(new[]
@@ -40,6 +40,7 @@ public class RegisterTests
 			"[10] Tap \"This app has been modified, please use a valid version from the app store.\"",
 			"[10] Tap \"Please enter a valid serial number.\"",
 			"[10] Tap \"Please enter a valid school code.\"",
+			"[13] Tap \"The passwords do not match.\"",
 			"[13] Tap \"An account for this training serial number already exists. Please sign in using a valid email address and password.\"",
 			"[13] Tap \"Please enter a valid email address.\"",
 		}, popups);

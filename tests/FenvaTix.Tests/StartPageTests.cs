@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using FenvaTix.Server;
 
 namespace FenvaTix.Tests;
 
@@ -65,6 +66,27 @@ public class StartPageTests
 		Assert.Matches("Label \"Rückwärts einparken\"\nLabel \"1\"\nLabel \"2\"", s[2]);
 		Assert.Contains("Image \"award_firsttest_achieved\"", s[3]);
 		Assert.Contains("Image \"award_tests\"", s[3]);
+	}
+
+	[Fact]
+	public async Task APullToRefreshLoadsTheStartupDataOnce()
+	{
+		await using var device = await Device.Start();
+		var loads = 0;
+		await using var server = await StandInServer.StartAsync(log: new FirstRunTests.OnLine(line =>
+		{
+			if (line.Contains("praxisstats"))
+				Interlocked.Increment(ref loads);
+		}));
+		device.Settings["FENVATIX_SERVICE_URL"] = server.ApiAddress;
+		RunLoggedIn(device);
+		loads = 0;
+
+		var s = Screens(device.Run("refresh"));
+
+		Assert.StartsWith("refresh\n== StartPage ==", s[1]);
+		// One load when the Start page appears, one for the refresh.
+		Assert.Equal(2, loads);
 	}
 
 	[Fact]

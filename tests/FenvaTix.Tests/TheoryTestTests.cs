@@ -70,6 +70,19 @@ public class TheoryTestTests
 	}
 
 	[Fact]
+	public async Task ATestOfARegionWithoutANameIsListedOnTheUnnamedTab()
+	{
+		await using var device = await Device.Start();
+		device.Server.State.LocationById("30").Name = "";
+
+		var output = device.Run([.. Login, "tap Test", "tap 2"]);
+
+		var unnamed = Device.LastScreen(output);
+		Assert.Contains("Tap \"Questions\" (selected)", unnamed);
+		Assert.Contains("Row \"[q3001.jpg] | Technik PKW: Bremsen | 2 Questions\"", unnamed);
+	}
+
+	[Fact]
 	public async Task AwardsFollowThePassedCounts()
 	{
 		await using var device = await Device.Start();

@@ -332,7 +332,7 @@ public class TextUtil
                     else if (openingTag.Equals("</n>"))
                     {
                         i = i + 4 - 1;
-                        currentText.Text = Environment.NewLine;
+                        currentText.Text = currentStringpart.ToString() + Environment.NewLine;
                         currentStringpart.Clear();
 
                         if (!currentText.IsNullOrEmpty())

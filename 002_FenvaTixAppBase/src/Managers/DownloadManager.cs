@@ -230,13 +230,13 @@ public class DownloadManager
                 foreach (var item in group.Items ?? new List<Item>())
                 {
                     // Only items with a video get entries. A thumbnail has no known size, so its
-                    // expected size is 0.
+                    // expected size is 0 until it is on disk.
                     if (!string.IsNullOrEmpty(item.Video?.VideoUrl))
                     {
                         var videoDownloadItem = new DownloadItem(item.Video.VideoUrl)
                             { RegionId = list.Id, ExpectedSize = item.Video.VideoFileSize, ItemType = DownloadItem.DownloadItemType.Region };
                         var thumbnailDownloadItem = new DownloadItem(item.Video.ThumbnailUrl)
-                            { RegionId = list.Id, ExpectedSize = 0L, ItemType = DownloadItem.DownloadItemType.Region };
+                            { RegionId = list.Id, ItemType = DownloadItem.DownloadItemType.Region };
                         AddDownloadItemIfNotExists(videoDownloadItem);
                         AddDownloadItemIfNotExists(thumbnailDownloadItem);
                     }
@@ -279,7 +279,7 @@ public class DownloadManager
                             { ExpectedSize = task.DetailVideoFileSize, ItemType = DownloadItem.DownloadItemType.BasicTask };
                     var thumbnailDownloadItem =
                         new DownloadItem(task.DetailThumbnailUrl)
-                            { ExpectedSize = 0L, ItemType = DownloadItem.DownloadItemType.BasicTask };
+                            { ItemType = DownloadItem.DownloadItemType.BasicTask };
 
                     AddDownloadItemIfNotExists(videoDownloadItem);
                     AddDownloadItemIfNotExists(thumbnailDownloadItem);
@@ -305,7 +305,7 @@ public class DownloadManager
                 var videoDownloadItem = new DownloadItem(question.VideoUrl)
                     { RegionId = regionId, ExpectedSize = question.VideoFileSize, ItemType = downloadItemType };
                 var thumbnailDownloadItem = new DownloadItem(question.ThumbnailUrl)
-                    { RegionId = regionId, ExpectedSize = 0L, ItemType = downloadItemType };
+                    { RegionId = regionId, ItemType = downloadItemType };
 
                 AddDownloadItemIfNotExists(videoDownloadItem);
                 AddDownloadItemIfNotExists(thumbnailDownloadItem);
@@ -428,6 +428,7 @@ public class DownloadManager
         }
 
         long size = 0;
+        string tmp = null;
         try
         {
             // ResponseHeadersRead streams the body to disk instead of buffering the whole video in
@@ -441,20 +442,26 @@ public class DownloadManager
 
                 // Written to a temp file first, so a partial download never appears under the
                 // final name that IsDownloaded and GetMediaPath check for.
-                var tmp = Path.GetTempFileName();
+                tmp = Path.GetTempFileName();
 
                 using (var stream = await response.Content.ReadAsStreamAsync())
                 using (var fileStream = File.OpenWrite(tmp))
                 {
                     await stream.CopyToAsync(fileStream);
-                    File.Move(tmp, downloadItem.LocalPath);
                 }
+                // Moved once the file is written and closed.
+                File.Move(tmp, downloadItem.LocalPath);
             }
         }
         catch (Exception e)
         {
-            // Failed items are not reported, so their bytes stay counted as remaining.
+            // Failed items are not reported, so their bytes stay counted as remaining. Their temp
+            // file is removed.
             LogManager.Log("DownloadManager.StartDownload Exception: " + e.Message);
+            if (tmp != null)
+            {
+                File.Delete(tmp);
+            }
             return;
         }
 
@@ -478,15 +485,16 @@ public class DownloadManager
         public DownloadItem(string url)
         {
             Url = url;
-            // A file already on disk from an earlier session counts as received at its current
-            // length.
-            IsDownloaded = File.Exists(LocalPath);
+            // A file already on disk from an earlier session counts as expected and received at its
+            // current length; a video's item then sets its declared size. An item without a URL
+            // (a missing thumbnail) is never on disk.
+            IsDownloaded = url != null && File.Exists(LocalPath);
             if (IsDownloaded)
             {
                 try
                 {
                     var fileInfo = new FileInfo(DownloadManager.Instance.GetLocalPath(url));
-                    BytesReceived = fileInfo.Length;
+                    ExpectedSize = BytesReceived = fileInfo.Length;
                 }
                 catch (Exception e)
                 {

@@ -153,9 +153,8 @@ public partial class BasicTasksPage : ContentPage
 
         if( Islesson )
         {
-            // Lessons always read the first licence class and filter by group name, ignoring the
-            // selected tab; only basic tasks use the tab's Id.
-            tasks = SessionData.Lessons?.LicenseClasses?.FirstOrDefault()?.Tasks.Where( x => x.Group == _LessonGroupName ).ToList() ?? new List<FenvaTix.Base.Student.Models.ServiceAccess.BasicTask>();
+            // Lessons read the selected tab's licence class and filter by group name.
+            tasks = SessionData.Lessons?.LicenseClasses?.FirstOrDefault( x => x.Id == selectedLicenseClassId )?.Tasks.Where( x => x.Group == _LessonGroupName ).ToList() ?? new List<FenvaTix.Base.Student.Models.ServiceAccess.BasicTask>();
         }
         else
         {
@@ -279,7 +278,8 @@ public partial class BasicTasksPage : ContentPage
 
     private void OnTestEnded( object? sender, EventArgs e )
     {
-        FenvaTix.Base.Student.Models.ServiceAccess.BasicTask? currentBasicTask = GetCurrentBasicTask();
+        // The ended test's task, not the carousel's current one, is read.
+        FenvaTix.Base.Student.Models.ServiceAccess.BasicTask? currentBasicTask = ( Islesson ? SessionData.Lessons : SessionData.BasicTasks )?.LicenseClasses?.SelectMany( x => x.Tasks ).FirstOrDefault( x => x.Id == SessionTest?.Id );
 
         if( currentBasicTask != null && SessionTest != null )
         {
@@ -351,7 +351,7 @@ public partial class BasicTasksPage : ContentPage
 
             if( Islesson )
             {
-                licenseClass = SessionData.Lessons?.LicenseClasses?.FirstOrDefault();
+                licenseClass = SessionData.Lessons?.LicenseClasses?.FirstOrDefault( x => x.Id == LicenseClasses?.First( x => x.Selected ).Id.ToString() );
             }
             else
             {

@@ -104,7 +104,7 @@ public partial class LessonDetailPage : ContentPage
 
         BasicTasks = new List<BasicTask>();
 
-        var tasks = SessionData.Lessons?.LicenseClasses?.FirstOrDefault()?.Tasks
+        var tasks = SessionData.Lessons?.LicenseClasses?.FirstOrDefault(x => x.Id == selectedLicenseClass)?.Tasks
             .Where(x => x.Group == LessonGroupName).ToList();
         if (tasks is null)
         {
@@ -231,7 +231,7 @@ public partial class LessonDetailPage : ContentPage
 
     private ServiceBasicTask? GetCurrentBasicTask()
     {
-        var tasks = ((SessionData.Lessons?.LicenseClasses?.FirstOrDefault()?.Tasks));
+        var tasks = ((SessionData.Lessons?.LicenseClasses?.FirstOrDefault(x => x.Id == LicenseClasses.FirstOrDefault(t => t.Selected)?.Id?.ToString())?.Tasks));
         if (tasks is null)
         {
             return null;

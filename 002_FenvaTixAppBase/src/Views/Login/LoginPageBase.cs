@@ -202,12 +202,14 @@ namespace FenvaTix.App.Base.Views.Login
             if (MopupService.Instance.PopupStack.Count > 0)
             {
                 MainThread.BeginInvokeOnMainThread(async () => { await MopupService.Instance.PopAsyncSecure(true); });
+                return true;
             }
             else
             {
-                Task.Run(async () =>
+                MainThread.BeginInvokeOnMainThread(async () =>
                 {
-                    // The short delay lets the back press be handled before the app quits.
+                    // The short delay lets the back press be handled before the app quits on the
+                    // main thread.
                     await Task.Delay(300);
                     Application.Current.Quit();
                 });

@@ -38,9 +38,19 @@ public class RegisterAccountPageBase : ContentPage
     public Command ShowPrivacyPolicy => new Command(async () =>
          await Launcher.Default.OpenAsync("https://www.registration-portal.example/privacy"));
 
+    /// <summary>
+    /// Guards against a second tap sending another request while the first is pending.
+    /// </summary>
+    private bool _ClickLock = false;
+
     public virtual Command OnSubmitClicked => new Command(async () =>
     {
+        if (_ClickLock)
+            return;
+
+        _ClickLock = true;
         await _registerAccountData.Submit();
+        _ClickLock = false;
     });
 
     public bool IsValidEmail(string email)

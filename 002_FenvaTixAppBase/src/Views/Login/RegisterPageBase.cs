@@ -329,11 +329,17 @@ namespace FenvaTix.App.Base.Views.Login
 
 			/// <summary>
 			/// Creates the account, signs in with the new email and password, loads startup data
-			/// and makes the main page root. Returns false after showing an error popup if creation
-			/// or login fails.
+			/// and makes the main page root. Returns false after showing an error popup if the
+			/// passwords differ, or if creation or login fails.
 			/// </summary>
 			public async Task<bool> Submit()
 			{
+				if (Password != ConfirmPassword)
+				{
+					await MopupService.Instance.PushAsync(new NotificationPopup { Type = NotificationPopup.NotificationPopupType.Error, Message = StringTableManager.Instance.GetText("DC3_Register_Error_PasswordsDontMatch") });
+					return false;
+				}
+
 				await MopupService.Instance.PushAsync(new LoadingIndicatorPopup());
 
 				var errorMsg = string.Empty;

@@ -49,8 +49,8 @@ public abstract class TestPageBase : ContentPage
             // through to the unnamed-region check.
             if (Regions.Any(x => x.Id?.ToString() == test.Region?.Id))
                 continue;
-            // All tests without a region name share one tab, added last, whose Id stays null so it
-            // matches tests whose Region or Region.Id is null.
+            // All tests without a region name share one tab, added last, whose Id stays null;
+            // InitTests matches it to every test without a region name.
             if (String.IsNullOrEmpty(test.Region?.Name))
                 emptyRegion = true;
             else
@@ -107,7 +107,7 @@ public abstract class TestPageBase : ContentPage
         Tests = new List<Test>();
         foreach (var test in tests)
         {
-            if (test.Region?.Id != selectedTabId)
+            if ((String.IsNullOrEmpty(test.Region?.Name) ? null : test.Region.Id) != selectedTabId)
                 continue;
             
             // Tests whose questions are all empty are left out of the list.

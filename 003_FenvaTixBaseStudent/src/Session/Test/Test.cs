@@ -327,9 +327,11 @@ namespace FenvaTix.Base.Student.Session.Test
             {
                 //Driving task, restart from beginning
                 CurrentQuestionIndex = 0;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CurrentQuestion)));
             }
 
             IsResultMode = true;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsResultMode)));
         }
 
         /// <summary>
