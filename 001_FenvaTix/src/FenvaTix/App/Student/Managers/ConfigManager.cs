@@ -8,9 +8,9 @@ namespace FenvaTix.App.Student.Managers;
 /// </summary>
 public class ConfigManager : FenvaTix.Base.Student.Managers.ConfigManager
 {
-#region Computed Properties
-// FENVATIX_SERVICE_URL points the app at another service, such as the stand-in on this machine.
-public override string ServiceUrlBase => Environment.GetEnvironmentVariable("FENVATIX_SERVICE_URL") ?? "https://www.fenvatix.example/api/";
+    #region Computed Properties
+    // FENVATIX_SERVICE_URL points the app at another service, such as the stand-in on this machine.
+    public override string ServiceUrlBase => Environment.GetEnvironmentVariable("FENVATIX_SERVICE_URL") ?? "https://www.fenvatix.example/api/";
     public override string ServiceSiteKey => "DC";
     public override bool SupportsBasicTasks => true;
     public override bool SupportsLessons => true;
