@@ -10,7 +10,7 @@ public class VideoPlayer
     public async Task PlayVideo(string url)
     {
         // Same as passing no completion callback.
-        await PlayVideo(url, (Action)null);
+        await PlayVideo(url, null);
     }
 
     public async Task PlayVideo(string url, Action onComplete)
