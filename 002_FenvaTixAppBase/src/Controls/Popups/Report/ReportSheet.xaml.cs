@@ -122,7 +122,7 @@ public partial class ReportSheet : PopupPage
 
         try
         {
-            Response _response =
+            Response response =
                 await new RequestManager().CreateReport(new CreateReportRequest
                                                         {
                                                             ReportItemType = _Report.ItemType,
@@ -133,9 +133,9 @@ public partial class ReportSheet : PopupPage
 
             // Only status "0" counts as success; any other status is thrown so the catch path
             // restores the input view and shows the status in the error popup.
-            if (_response.Status != "0") throw new Exception($"InvalidResultStatus: {_response?.Status}");
+            if (response.Status != "0") throw new Exception($"InvalidResultStatus: {response?.Status}");
         }
-        catch (Exception _exception)
+        catch (Exception exception)
         {
             // On failure the student returns to the input view and the typed text stays in place
             // for a retry.
@@ -150,7 +150,7 @@ public partial class ReportSheet : PopupPage
             await MopupService.Instance.PushAsync(new NotificationPopup
                                                   {
                                                       Type    = NotificationPopup.NotificationPopupType.Error,
-                                                      Message = _exception.Message
+                                                      Message = exception.Message
                                                   });
             return;
         }
