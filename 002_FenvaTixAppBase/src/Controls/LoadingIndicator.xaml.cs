@@ -16,11 +16,11 @@ namespace FenvaTix.App.Base.Controls
 
         private static void OnAutostartChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var v = (LoadingIndicator)bindable;
+            var indicator = (LoadingIndicator)bindable;
             // Only a change to true starts the animation; setting false does not stop it.
-            if(v.Autostart)
+            if(indicator.Autostart)
             {
-                v.Start();
+                indicator.Start();
             }
         }
 
@@ -47,9 +47,9 @@ namespace FenvaTix.App.Base.Controls
 
                 // Each run gets its own source. Cancelling the previous one makes the old loop
                 // exit at its next check instead of two loops animating the same dots.
-                var ct = _PerformAnimationCts = new CancellationTokenSource();
+                var cts = _PerformAnimationCts = new CancellationTokenSource();
                 // FadeTo animates views, so the loop is started on the main thread.
-                MainThread.BeginInvokeOnMainThread(async() => await PerformAnimation(ct.Token));
+                MainThread.BeginInvokeOnMainThread(async() => await PerformAnimation(cts.Token));
             }
             catch(Exception)
             {
