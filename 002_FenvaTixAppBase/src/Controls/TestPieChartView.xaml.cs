@@ -209,19 +209,19 @@ public partial class TestPieChartView : ContentView
             // In this API -270 and 90 point the same way, to the top of the ring.
             var startAngle = -270f;
 
-            var x = _strokeSize;
-            canvas.StrokeSize = x;
+            var strokeSize = _strokeSize;
+            canvas.StrokeSize = strokeSize;
             // The stroke is centred on the path, so insetting by half the stroke keeps the full
             // bar inside the view. Example: a 140 view with a 24 bar gives an arc rect of 116 at
             // offset 12.
-            var rect = new RectF(x / 2, x / 2, dirtyRect.Width - x, dirtyRect.Height - x);
+            var rect = new RectF(strokeSize / 2, strokeSize / 2, dirtyRect.Width - strokeSize, dirtyRect.Height - strokeSize);
 
             // The fill radius matches the centre line of the ring, so half the bar width extends
             // past the filled disc.
             if (_backgroundColor != Colors.Transparent)
             {
                 canvas.FillColor = _backgroundColor;
-                canvas.FillCircle(dirtyRect.Center, (dirtyRect.Width - x) / 2);
+                canvas.FillCircle(dirtyRect.Center, (dirtyRect.Width - strokeSize) / 2);
                 
             }
 
@@ -242,7 +242,7 @@ public partial class TestPieChartView : ContentView
                     // from a start angle round to the same point could come out as nothing.
                     if (totalValue == pieItem.Value)
                     {
-                        canvas.DrawCircle(dirtyRect.Center, (dirtyRect.Width - x) / 2);
+                        canvas.DrawCircle(dirtyRect.Center, (dirtyRect.Width - strokeSize) / 2);
                     }
                     else
                     {
