@@ -127,12 +127,12 @@ public class TextUtil
                 // is kept as literal text.
                 if (i + 3 < text.Length)
                 {
-                    string openingTag = text.Substring(i, 4);
-                    openingTag = openingTag.ToLower();
+                    string tag = text.Substring(i, 4);
+                    tag = tag.ToLower();
 
                     // StartsWith is used because the window holds one character past a
                     // three-character tag, for example "<u>H".
-                    if (openingTag.StartsWith("<u>"))
+                    if (tag.StartsWith("<u>"))
                     {
                         // This moves past the tag. The loop's i++ supplies the last step, so "<u>"
                         // at index 5 resumes scanning at index 8.
@@ -159,7 +159,7 @@ public class TextUtil
 
                         continue;
                     }
-                    else if (openingTag.Equals("</u>"))
+                    else if (tag.Equals("</u>"))
                     {
                         // A closing tag is four characters, so "</u>" at index 5 resumes scanning
                         // at index 9.
@@ -182,7 +182,7 @@ public class TextUtil
 
                         continue;
                     }
-                    else if (openingTag.StartsWith("<b>"))
+                    else if (tag.StartsWith("<b>"))
                     {
                         i = i + 3 - 1;
                         currentText.Text = currentStringpart.ToString();
@@ -203,7 +203,7 @@ public class TextUtil
 
                         continue;
                     }
-                    else if (openingTag.Equals("</b>"))
+                    else if (tag.Equals("</b>"))
                     {
                         i = i + 4 - 1;
                         currentText.Text = currentStringpart.ToString();
@@ -224,7 +224,7 @@ public class TextUtil
 
                         continue;
                     }
-                    else if (openingTag.StartsWith("<i>"))
+                    else if (tag.StartsWith("<i>"))
                     {
                         i = i + 3 - 1;
                         currentText.Text = currentStringpart.ToString();
@@ -245,7 +245,7 @@ public class TextUtil
 
                         continue;
                     }
-                    else if (openingTag.Equals("</i>"))
+                    else if (tag.Equals("</i>"))
                     {
                         i = i + 4 - 1;
                         currentText.Text = currentStringpart.ToString();
@@ -266,7 +266,7 @@ public class TextUtil
 
                         continue;
                     }
-                    else if (openingTag.StartsWith("<s>"))
+                    else if (tag.StartsWith("<s>"))
                     {
                         i = i + 3 - 1;
                         currentText.Text = currentStringpart.ToString();
@@ -287,7 +287,7 @@ public class TextUtil
 
                         continue;
                     }
-                    else if (openingTag.Equals("</s>"))
+                    else if (tag.Equals("</s>"))
                     {
                         i = i + 4 - 1;
                         currentText.Text = currentStringpart.ToString();
@@ -308,7 +308,7 @@ public class TextUtil
 
                         continue;
                     }
-                    else if (openingTag.StartsWith("<n>"))
+                    else if (tag.StartsWith("<n>"))
                     {
                         i = i + 3 - 1;
                         currentText.Text = currentStringpart.ToString();
@@ -329,7 +329,7 @@ public class TextUtil
 
                         continue;
                     }
-                    else if (openingTag.Equals("</n>"))
+                    else if (tag.Equals("</n>"))
                     {
                         i = i + 4 - 1;
                         currentText.Text = currentStringpart.ToString() + Environment.NewLine;
