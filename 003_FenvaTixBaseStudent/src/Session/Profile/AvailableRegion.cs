@@ -136,11 +136,11 @@ namespace FenvaTix.Base.Student.Session.Profile
         {
             get
             {
-                var settings = SessionData.Instance.StartupData;
+                var startupData = SessionData.Instance.StartupData;
                 // Missing startup data, missing settings or an unset flag all count as allowed;
                 // only an explicit false disables. No change notification is raised for this
                 // value.
-                return settings?.Settings?.AllowLocationChange != false && Type != AvailableRegionType.BasicTasks && Type != AvailableRegionType.VideoLessons;
+                return startupData?.Settings?.AllowLocationChange != false && Type != AvailableRegionType.BasicTasks && Type != AvailableRegionType.VideoLessons;
             }
         }
 
