@@ -182,7 +182,7 @@ namespace FenvaTix.Base.Student.Session.Test
         {
             // For example, index 2 of 5 questions gives 3 / 5 = 0.6. With no questions the double
             // division yields infinity.
-            get { return (double)(CurrentQuestionIndex + 1) / (double)Questions.Count; }
+            get { return (double)(CurrentQuestionIndex + 1) / Questions.Count; }
         }
 
         /// <summary>
