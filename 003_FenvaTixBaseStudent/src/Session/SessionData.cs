@@ -107,7 +107,7 @@ namespace FenvaTix.Base.Student.Session
             }
             catch (Exception ex)
             {
-                LogManager.Log(nameof(DataCache) + "." + nameof(LoadFromCache) + " Exception: " + ex.Message);
+                LogManager.Log(nameof(SessionData) + "." + nameof(LoadFromCache) + " Exception: " + ex.Message);
             }
         }
 
