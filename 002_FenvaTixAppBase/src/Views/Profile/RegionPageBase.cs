@@ -454,9 +454,9 @@ public abstract class RegionPageBase : ContentPage
                 DownloadManager.Instance.InitDownloadItems();
                 DownloadManager.Instance.DeleteUnusedDownloads();
                 
-                foreach (var availableRegion in DownloadManager.Instance.DownloadItems.Where(x => !x.IsDownloaded))
+                foreach (var downloadItem in DownloadManager.Instance.DownloadItems.Where(x => !x.IsDownloaded))
                 {
-                    DownloadManager.Instance.QueueDownload(availableRegion);
+                    DownloadManager.Instance.QueueDownload(downloadItem);
                 }
                 DownloadManager.Instance.Start();
             });
