@@ -98,7 +98,7 @@ namespace FenvaTix.App.Base.Views.Dashboard
         {
             // A list tab counts only if some item has a nonzero homework or rating value; a null
             // Lists or a different response type gives false.
-            get { return SessionData.Lists is GetListsResponse lists && lists.Lists?.Any(x => x.Groups.Any(y => y.Items.Any(z => z.Homework != 0 || z.Rating != 0))) == true; }
+            get { return SessionData.Lists is GetListsResponse lists && lists.Lists?.Any(x => x.Groups.Any(y => y.Items.Any(z => z.Homework != Homework.None || z.Rating != Rating.None))) == true; }
         }
 
         private bool HasBasicTasks
