@@ -95,8 +95,8 @@ namespace FenvaTix.App.Base.Views.List
             {
                 if (_IsHomeworkMode)
                 {
-                    // In homework mode the region that opens first is the first one holding a
-                    // Homework1 item; if none has one, the first tab is selected instead.
+                    // In homework mode the region that opens first is the first one holding an
+                    // open homework item; if none has one, the first tab is selected instead.
                     var currentRegion = SessionData.Instance.Lists?.Lists?.FirstOrDefault(x => x.Groups.Any(y => y.Items.Any(z => z.Homework == Homework.Open)));
                     if (currentRegion != null)
                     {
@@ -183,7 +183,7 @@ namespace FenvaTix.App.Base.Views.List
                         thumbnailUrl = "list";
                     }
 
-                    // In homework mode, groups with no Homework1 item are left out; otherwise
+                    // In homework mode, groups with no open homework item are left out; otherwise
                     // every group is listed.
                     if (!_IsHomeworkMode || show)
                     {
