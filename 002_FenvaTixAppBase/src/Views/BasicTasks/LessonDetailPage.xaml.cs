@@ -231,7 +231,7 @@ public partial class LessonDetailPage : ContentPage
 
     private ServiceBasicTask? GetCurrentBasicTask()
     {
-        var tasks = ((SessionData.Lessons?.LicenseClasses?.FirstOrDefault(x => x.Id == LicenseClasses.FirstOrDefault(t => t.Selected)?.Id?.ToString())?.Tasks));
+        var tasks = SessionData.Lessons?.LicenseClasses?.FirstOrDefault(x => x.Id == LicenseClasses.FirstOrDefault(t => t.Selected)?.Id?.ToString())?.Tasks;
         if (tasks is null)
         {
             return null;

@@ -97,7 +97,7 @@ public partial class LessonsPage
                 Title = taskGroup.Key,
                 SubTitle = string.Format(StringTableManager.Instance.GetText("DC3_Lessons_Chapters"), count),
                 Progress = calcProgress
-            });;
+            });
         }
     }
 
