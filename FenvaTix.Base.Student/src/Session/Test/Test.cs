@@ -26,9 +26,9 @@ namespace FenvaTix.Base.Student.Session.Test
         public Test(ServiceTest test, int startQuestion = 0, bool isLesson = false)
         {
             _Test = test;
-            // For a driving task this indexes the list after the shuffle below, so it picks a
-            // position, not a particular question. It is not range-checked, and an index outside
-            // Questions makes CurrentQuestion throw.
+            // The position a basic task resumes at; a driving task starts at its first question
+            // (below). It is not range-checked, and an index outside Questions makes
+            // CurrentQuestion throw.
             CurrentQuestionIndex = startQuestion;
             IsBasicTask = _Test is BasicTask;
             IsLesson = isLesson;
@@ -38,6 +38,9 @@ namespace FenvaTix.Base.Student.Session.Test
             if (!IsBasicTask)
             {
                 ShuffleQuestions();
+                // The order and the answers before a saved position are not kept, and a driving task
+                // passes only with every question correct, so it always starts at the first one.
+                CurrentQuestionIndex = 0;
             }
         }
 
