@@ -327,7 +327,7 @@ namespace FenvaTix.Base.Student.Managers
 		/// Sends every call as a form-encoded POST to the service base URL plus the path. The
 		/// dictionary passed in is modified, because the session id is added to it.
 		/// </summary>
-		private async Task<T> Request<T>(string path, Dictionary<string, string> request) where T : Response
+		private async Task<T> Request<T>(string path, Dictionary<string, string> parameters) where T : Response
 		{
 			// Login and password reset are sent without a session id. Every other path gets one
 			// whenever a session exists.
@@ -335,11 +335,11 @@ namespace FenvaTix.Base.Student.Managers
 			{
 				if (!string.IsNullOrEmpty(Session.SessionData.Instance.Data?.SessionId))
 				{
-					request.Add("session_id", Session.SessionData.Instance.Data.SessionId);
+					parameters.Add("session_id", Session.SessionData.Instance.Data.SessionId);
 				}
 			}
 
-			var httpResponse = await _Client.PostAsync(ConfigManager.Instance.ServiceUrlBase + path, new FormUrlEncodedContent(request));
+			var httpResponse = await _Client.PostAsync(ConfigManager.Instance.ServiceUrlBase + path, new FormUrlEncodedContent(parameters));
 			// The body is read and logged before the status check, so the service's error text is
 			// still logged on a failed status.
 			var content = await httpResponse.Content.ReadAsStringAsync();
