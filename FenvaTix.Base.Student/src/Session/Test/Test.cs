@@ -451,11 +451,11 @@ namespace FenvaTix.Base.Student.Session.Test
 
             LogManager.Log("SaveResult Result saved to disk");
 
-            Response saveTestResult = null;
+            Response response = null;
             try
             {
                 var requestManager = new RequestManager();
-                saveTestResult = await requestManager.SaveTestResult(request);
+                response = await requestManager.SaveTestResult(request);
             }
             catch (Exception ex)
             {
@@ -464,18 +464,18 @@ namespace FenvaTix.Base.Student.Session.Test
 
             // Only status "100" counts as success. Anything else, including an exception from the
             // send, returns false and leaves the entry pending.
-            if (saveTestResult?.Status == "100")
+            if (response?.Status == "100")
             {
                 // Startup data is reloaded before the pending entry is removed. If the reload
                 // throws, the entry stays cached and the exception propagates.
                 await RequestHelper.Instance.LoadStartupData();
                 //Remove the result from the pending request
                 var pendingResult =
-                    Session.SessionData.Instance.PendingTestResults?.FirstOrDefault(x =>
+                    SessionData.Instance.PendingTestResults?.FirstOrDefault(x =>
                         x.TestId == request.TestId && x.Timestamp == request.Timestamp);
                 if (pendingResult != null)
                 {
-                    Session.SessionData.Instance.PendingTestResults.Remove(pendingResult);
+                    SessionData.Instance.PendingTestResults.Remove(pendingResult);
                     await DataCache.Instance.Store(DataCacheKey.PendingTestResults,
                         SessionData.Instance.PendingTestResults);
                 }
