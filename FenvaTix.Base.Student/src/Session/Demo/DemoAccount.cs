@@ -53,7 +53,7 @@ namespace FenvaTix.Base.Student.Session.Demo
 				{
                     User = User,
                     Password = Password,
-                    Token = this.Token,
+                    Token = Token,
                     ZipCode = zip,
                     Latitude = latitude,
                     Longitude = longitude

@@ -156,15 +156,15 @@ namespace FenvaTix.Base.Student.Session.Profile
                 // a label.
                 if (IsDownloadCompleted)
                 {
-                    return string.Format(StringTableManager.Instance.GetText("DC3_Region_Downloaded"), Util.Helpers.GetFormattedSize(DownloadFileSize));
+                    return string.Format(StringTableManager.Instance.GetText("DC3_Region_Downloaded"), Helpers.GetFormattedSize(DownloadFileSize));
                 }
 
                 if (IsDownloadStarted)
                 {
-                    return string.Format(StringTableManager.Instance.GetText("DC3_Region_Download_Remaining"), Util.Helpers.GetFormattedSize(RemainingFileSize));
+                    return string.Format(StringTableManager.Instance.GetText("DC3_Region_Download_Remaining"), Helpers.GetFormattedSize(RemainingFileSize));
                 }
 
-                return Util.Helpers.GetFormattedSize(RemainingFileSize);
+                return Helpers.GetFormattedSize(RemainingFileSize);
             }
         }
 

@@ -31,8 +31,8 @@ namespace FenvaTix.Base.Student.Session.Test
             new QuestionResult
             {
                 QuestionId = Id,
-                Solutions = Answers.OrderBy(x => x.Index).Select(x => x.Solution == true ? 1 : 0).ToList(),
-                Answers = Answers.OrderBy(x => x.Index).Select(x => x.Checked == true ? 1 : 0).ToList(),
+                Solutions = Answers.OrderBy(x => x.Index).Select(x => x.Solution ? 1 : 0).ToList(),
+                Answers = Answers.OrderBy(x => x.Index).Select(x => x.Checked ? 1 : 0).ToList(),
             };
 
         public Question(Models.ServiceAccess.Question question)
