@@ -78,11 +78,11 @@ public class DownloadManager
             return ext == ".jpg" || ext == ".mp4";
         });
 
-        var localDownloadsDownloadItems = DownloadItems.Select(x => x.LocalFileName);
+        var downloadItemFileNames = DownloadItems.Select(x => x.LocalFileName);
         foreach (var localDownload in localDownloads)
         {
             var localDownloadFileName = Path.GetFileName(localDownload);
-            if (!localDownloadsDownloadItems.Contains(localDownloadFileName))
+            if (!downloadItemFileNames.Contains(localDownloadFileName))
             {
                 try
                 {

@@ -51,17 +51,17 @@ public class AwardsViewBase : ContentView
 
     if (SessionData.HasBasicTasks)
     {
-      foreach (var lc in SessionData.BasicTasks?.LicenseClasses ?? new List<BasicTasksLicenseClass>())
+      foreach (var licenseClass in SessionData.BasicTasks?.LicenseClasses ?? new List<BasicTasksLicenseClass>())
       {
         // A licence class gets a badge only when at least one task still has questions after empty
         // ones are ignored.
-        if (lc.Tasks?.Any(x => x.Questions.IgnoreEmptyQuestions().Count > 0) == true)
+        if (licenseClass.Tasks?.Any(x => x.Questions.IgnoreEmptyQuestions().Count > 0) == true)
         {
           Awards.Add(new Award()
           {
-            Title = TextUtil.GetFormattedStringFromText(String.Format(StringTableManager.Instance.GetText("DC3_Dashboard_Awards_BasicTask"), lc.LicenseClass)),
-            BaseImage = "award_basictasks_" + lc.GetShortName(),
-            Achieved = lc.Tasks?.All(x => x.GetIsPassed()) == true
+            Title = TextUtil.GetFormattedStringFromText(String.Format(StringTableManager.Instance.GetText("DC3_Dashboard_Awards_BasicTask"), licenseClass.LicenseClass)),
+            BaseImage = "award_basictasks_" + licenseClass.GetShortName(),
+            Achieved = licenseClass.Tasks?.All(x => x.GetIsPassed()) == true
           });
         }
       }

@@ -48,7 +48,7 @@ public partial class BasicTasksView : ContentView
     }
     
     private void InitBasicTasks() {
-        string licenseClass = null;
+        string lastLicenseClass = null;
         this.BasicTasks = new System.Collections.Generic.List<BasicTask>();
         foreach (BasicTasksLicenseClass classesItem in SessionData.BasicTasks?.LicenseClasses ?? new System.Collections.Generic.List<BasicTasksLicenseClass>()) {
             foreach (FenvaTix.Base.Student.Models.ServiceAccess.BasicTask basicTask in classesItem.Tasks) {
@@ -58,11 +58,11 @@ public partial class BasicTasksView : ContentView
                     int answered = SessionData.GetBasicTaskProgress(basicTask);
                     // Only the first shown task of each class gets a label, so the label heads the
                     // group.
-                    if (licenseClass != classesItem.LicenseClass) {
-                        licenseClass = classesItem.LicenseClass;
+                    if (lastLicenseClass != classesItem.LicenseClass) {
+                        lastLicenseClass = classesItem.LicenseClass;
                         // With a single licence class no class label is shown.
                         if (SessionData.BasicTasks.LicenseClasses.Count > 1) {
-                            classLabel = String.Format(StringTableManager.Instance.GetText("DC3_BasicTasks_Class"), licenseClass);
+                            classLabel = String.Format(StringTableManager.Instance.GetText("DC3_BasicTasks_Class"), lastLicenseClass);
                         }
                     }
                     this.BasicTasks.Add(new BasicTask

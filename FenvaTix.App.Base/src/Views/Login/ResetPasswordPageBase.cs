@@ -85,9 +85,9 @@ namespace FenvaTix.App.Base.Views.Login
                             }
                         }
                     }
-                    catch (Exception x)
+                    catch (Exception ex)
                     {
-                        error = string.Format(StringTableManager.Instance.GetText("DC3_ResetPassword_Error"), x.Message);
+                        error = string.Format(StringTableManager.Instance.GetText("DC3_ResetPassword_Error"), ex.Message);
                     }
 
                     // The loading popup is removed on both the success and the error path before

@@ -43,8 +43,8 @@ namespace FenvaTix.App.Base.Views.Start
                 });
                 // The saved status is the system's answer, so accepting can still store false if
                 // the user denies the prompt.
-                bool response = await OneSignal.Notifications.RequestPermissionAsync(true);
-                await SavePushNotificationStatus(response);
+                bool hasPermission = await OneSignal.Notifications.RequestPermissionAsync(true);
+                await SavePushNotificationStatus(hasPermission);
                 await StartApp();
                 _Clicked = false;
             }
