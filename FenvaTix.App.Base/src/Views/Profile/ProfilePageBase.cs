@@ -260,7 +260,7 @@ public class ProfilePageBase : ContentPage
         await MopupService.Instance.PopAsyncSecure();
         // The login page is inserted below the current first page, so popping to root leaves it as
         // the only page. Back navigation cannot then return into the signed-out app.
-        Navigation.InsertPageBefore((Microsoft.Maui.Controls.Application.Current as DCApplication).GetLoginPage(),
+        Navigation.InsertPageBefore(DCApplication.Instance.GetLoginPage(),
             Navigation.NavigationStack.First());
         await Navigation.PopToRootAsync(false);
     }

@@ -69,7 +69,7 @@ namespace FenvaTix.App.Base.Views.Start
         {
             // Putting the main page beneath this one and then popping to root makes it the new
             // root, so this screen leaves the stack and back cannot return here.
-            Navigation.InsertPageBefore((Application.Current as DCApplication).GetMainPage(), this);
+            Navigation.InsertPageBefore(DCApplication.Instance.GetMainPage(), this);
             await Navigation.PopToRootAsync(false);
         }
     }
