@@ -22,7 +22,7 @@ public static class MopupsExtension
         }
         catch (Exception ex)
         {
-            LogManager.Log($"PopAsyncSecure Exception");
+            LogManager.Log("PopAsyncSecure Exception");
         }
     }
 }

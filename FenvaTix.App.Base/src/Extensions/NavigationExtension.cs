@@ -19,7 +19,7 @@ public static class NavigationExtension
         }
         catch (Exception ex)
         {
-            LogManager.Log($"PopAsyncSecure Exception");
+            LogManager.Log("PopAsyncSecure Exception");
         }
     }
 }

@@ -186,8 +186,8 @@ public partial class LessonDetailPage : ContentPage
                 if (progress < 0 || progress >= basicTask.Questions.IgnoreEmptyQuestions().Count)
                     progress = 0;
 
-                this.SessionTest = new Test(basicTask, progress, true);
-                this.SessionTest.TestEnded += OnTestEnded;
+                SessionTest = new Test(basicTask, progress, true);
+                SessionTest.TestEnded += OnTestEnded;
 
                 // The lock is released once the modal page has been pushed, not when the quiz
                 // ends, so the result arrives later through OnTestEnded.
@@ -201,7 +201,7 @@ public partial class LessonDetailPage : ContentPage
     private void OnTestEnded(object? sender, EventArgs e)
     {
         var task = GetCurrentBasicTask();
-        if (task != null && this.SessionTest != null)
+        if (task != null && SessionTest != null)
         {
             // Progress and pass state are read again from the session so the row shows the result
             // of the quiz that just ended.
@@ -210,7 +210,7 @@ public partial class LessonDetailPage : ContentPage
             bool isPassed = IsTestPassed(task);
             LogManager.Log("OnTestEnded Completed: " + isPassed);
 
-            var basicTask = BasicTasks.FirstOrDefault(x => x.Id == this.SessionTest.Id);
+            var basicTask = BasicTasks.FirstOrDefault(x => x.Id == SessionTest.Id);
             if (basicTask != null)
             {
                 basicTask.Progress = progress;

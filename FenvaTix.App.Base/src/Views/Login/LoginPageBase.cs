@@ -28,7 +28,7 @@ namespace FenvaTix.App.Base.Views.Login
         public abstract Grid loading { get; }
         public abstract LoadingIndicator loadingIndicator { get; }
 
-        public LoginPageBase() : base()
+        public LoginPageBase()
         {
             
         }

@@ -14,7 +14,7 @@ namespace FenvaTix.App.Base.Views.Test
 		private BasicTasksLicenseClass _BasicTasksLicenseClass;
 		bool _Clicked;
 		
-		public AwardPageBase(AwardType type, BasicTasksLicenseClass basicTasksLicenseClass = null) : base()
+		public AwardPageBase(AwardType type, BasicTasksLicenseClass basicTasksLicenseClass = null)
 		{
 			_Type = type;
 			_BasicTasksLicenseClass = basicTasksLicenseClass;			

@@ -97,7 +97,7 @@ public abstract class QuestionPageBase : ContentPage
 
     public bool IsAnswered => Test.CurrentQuestion.IsAnswered;
 
-    public Command AnswerChecked => new Command<Answer>(delegate(Answer answer)
+    public Command AnswerChecked => new Command<Answer>(answer =>
     {
         // Answers are locked once the test is in result mode.
         if (IsResultMode) return;

@@ -14,7 +14,6 @@ using FenvaTix.App.Base.Helpers;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Dispatching;
 using FenvaTix.App.Base.Extensions;
-using Console = System.Console;
 using SkiaSharp.Extended.UI.Controls;
 
 namespace FenvaTix.App.Base.Views.Test;
