@@ -85,8 +85,8 @@ public class ProfilePageBase : ContentPage
     public bool HasLessons => SessionData.HasLessons;
     
     /// <summary>
-    /// Only a user whose DemoMode is exactly Demo sees the register entry. A null mode counts as
-    /// not demo.
+    /// Only a user whose DemoMode is exactly DemoAccount sees the register entry. A null mode counts
+    /// as not demo.
     /// </summary>
     public bool HasRegister => SessionData.StartupData?.User?.DemoMode is not null
                                && SessionData.StartupData?.User?.DemoMode == DemoMode.DemoAccount;
